@@ -1,0 +1,7 @@
+namespace ZenriVel.Sequence;
+
+public interface IUpgradeChannel
+{
+    string Name { get; }
+    bool PhysicalSettingsComplete { get; }
+}

@@ -1,0 +1,6 @@
+namespace Microsoft.CodeAnalysis;
+
+/// <summary>
+/// An empty marker attribute; its presence is all that matters.
+/// </summary>
+sealed class EmbeddedAttribute : Attribute { }

@@ -1,0 +1,70 @@
+namespace ZenriVel.Sequence
+{
+    public class RgbArrayClass
+    {
+        private readonly int[] rgbValues;
+
+        public RgbArrayClass(int newWidth, int newHeight)
+        {
+            Width = newWidth;
+            Height = newHeight;
+            rgbValues = new int[NumPixels];
+        }
+
+        public int Height { get; }
+
+        public int NumPixels => Width * Height;
+
+        public int Width { get; }
+
+        public void Clear() => Array.Clear(rgbValues, 0, rgbValues.Length);
+
+        public PreMultColor GetColor(int x, int y)
+        {
+            // Rows are stored bottom-up, so y = 0 is the last row in the array. Only the flat
+            // index is checked, so an out-of-range x can land on a neighbouring row.
+            int argbPos = (Height - y - 1) * Width + x;
+            if (argbPos >= 0 && argbPos < rgbValues.Length)
+            {
+                return new PreMultColor(rgbValues[argbPos]);
+            }
+            else
+                return PreMultColor.Transparent;
+        }
+
+        public void UpdateColor(int x, int y, PreMultColor newColor, bool overlay)
+        {
+            int argbPos = (Height - y - 1) * Width + x; 
+            if (argbPos >= 0 && argbPos < rgbValues.Length)
+            {
+                var startVal = new PreMultColor(rgbValues[argbPos]);
+                // Overlay alpha-blends the new colour on top. Otherwise the result is the larger
+                // value of each channel.
+                var endVal = overlay ? startVal.AlphaBlend(newColor) : startVal.MixMax(newColor);
+                rgbValues[argbPos] = endVal.ARGB;
+            }
+        }
+
+        public void Fill(PreMultColor color) => Array.Fill(rgbValues, color.ARGB);
+
+        public void SetColor(int x, int y, PreMultColor color) => SetArgb(x, y, color.ARGB);
+
+        public void AlphaBlend(int x, int y, PreMultColor color)
+        {
+            var tempColor = this.GetColor(x, y);
+            tempColor = tempColor.AlphaBlend(color);
+            this.SetArgb(x, y, tempColor.ARGB);
+        }
+
+        public void SetRGB(int x, int y, byte newR, byte newG, byte newB)
+            => SetArgb(x, y, (unchecked((int)0xff000000) | (newR << 16) | (newG << 8) | newB));
+
+        private void SetArgb(int x, int y, int argb)
+        {
+            // There is no range check here. Coordinates outside the array throw
+            // IndexOutOfRangeException.
+            int argbPos1 = (Height - y - 1) * Width + x;
+            rgbValues[argbPos1] = argb;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace System.Runtime.CompilerServices;
+
+[AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
+internal sealed partial class RefSafetyRulesAttribute : Attribute
+{
+    /// <summary>
+    /// The value given is stored in the Version property.
+    /// </summary>
+    public RefSafetyRulesAttribute(int a)
+        => Version = a;
+}
