@@ -15,7 +15,5 @@ global using System.Text.RegularExpressions;
 global using System.Threading.Tasks;
 global using System.Xml;
 global using System.Xml.Serialization;
-global using ZenriVel.Common;
 global using ZenriVel.DotNetShared;
 global using ZenriVel.DotNetShared.Color;
-global using ZenriVel.Sequence.Module;

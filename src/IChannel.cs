@@ -1,4 +1,5 @@
 using ZenriVel.DotNetShared;
+using ChannelEffectEnum = ZenriVel.Sequence.SuperStar.RallerexEffect;
 
 namespace ZenriVel.Sequence
 {

@@ -56,6 +56,57 @@ namespace ZenriVel.Sequence
             this.SetArgb(x, y, tempColor.ARGB);
         }
 
+        /// <summary>
+        /// newHue is taken as 0–1 around the colour wheel and split into six sectors. In each
+        /// sector one channel ramps through 256 steps. Hue 1.0 wraps to sector 0, which is red.
+        /// </summary>
+        public void SetHue(int x, int y, double newHue)
+        {
+            double num = newHue * 6.0;
+            int num2 = (int)num;
+            byte b = (byte)((num - num2) * 256.0);
+            byte b2 = (byte)(255 - b);
+            byte r;
+            byte g;
+            byte b3;
+            switch (num2 % 6)
+            {
+                case 0:
+                    r = byte.MaxValue;
+                    g = b;
+                    b3 = 0;
+                    break;
+                case 1:
+                    r = b2;
+                    g = byte.MaxValue;
+                    b3 = 0;
+                    break;
+                case 2:
+                    r = 0;
+                    g = byte.MaxValue;
+                    b3 = b;
+                    break;
+                case 3:
+                    r = 0;
+                    g = b2;
+                    b3 = byte.MaxValue;
+                    break;
+                case 4:
+                    r = b;
+                    g = 0;
+                    b3 = byte.MaxValue;
+                    break;
+                default:
+                    r = byte.MaxValue;
+                    g = 0;
+                    b3 = b2;
+                    break;
+            }
+
+            // SetRGB does no bounds check, unlike RenderRgbArray.SetColor.
+            SetRGB(x, y, r, g, b3);
+        }
+
         public void SetRGB(int x, int y, byte newR, byte newG, byte newB)
             => SetArgb(x, y, (unchecked((int)0xff000000) | (newR << 16) | (newG << 8) | newB));
 

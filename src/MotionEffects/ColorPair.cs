@@ -14,4 +14,11 @@ public struct ColorPair
 		StartColor = newStartColor;
 		EndColor = newEndColor;
 	}
+
+	public static ColorPair White => new(SKColors.White, SKColors.White);
+
+	/// <summary>
+	/// The colour at this point of the effect, 0 giving the start colour and 1 the end colour.
+	/// </summary>
+	public readonly SKColor GetBlendedColor(double timeRatio) => ColorUtils.Get2ColorBlend(StartColor, EndColor, timeRatio);
 }

@@ -1,6 +1,4 @@
 using System.Reflection;
-using ZenriVel.Rendering;
-using ZenriVel.Sequence.Effects.IhasPalette;
 using SkiaSharp;
 
 namespace ZenriVel.Sequence.MotionEffects;

@@ -1,7 +1,5 @@
 using System.Reflection;
 using ZenriVel.DotNetShared;
-using ZenriVel.Rendering;
-using ZenriVel.Sequence.Effects.IhasPalette;
 using SkiaSharp;
 
 namespace ZenriVel.Sequence.MotionEffects;

@@ -11,7 +11,7 @@ namespace ZenriVel.Sequence.MotionEffects
     /// RGB buffer tied to an effect with timing information.
     /// </summary>
     [System.Reflection.Obfuscation(Exclude = false, Feature = "preset(maximum)")]
-    public class EffectBufferClass : RgbArrayClass, IEffectBuffer
+    public class EffectBufferClass : RgbArrayClass, IEffectBuffer, IRenderTime
     {
         private readonly PaletteClass palette;
 
@@ -62,7 +62,7 @@ namespace ZenriVel.Sequence.MotionEffects
                 // tick 4 give (4+1)/10 = 0.5. TimeRatio is only recomputed here, so set timing
                 // before AbsoluteTick.
                 TimeRatio = (longEffectLength <= 0 || _absoluteTick < 0) ? 
-                        0.0 : Math.Min(1.0, (this.EffectTime + 1.0) / longEffectLength);
+                        0.0 : Math.Min(1.0, (_absoluteTick - StartTick + 1.0) / longEffectLength);
             }
         }
 
@@ -90,6 +90,8 @@ namespace ZenriVel.Sequence.MotionEffects
         }
 
         public int ColorCount => palette.ActiveColorCount;  // Used in color cycle effect
+
+        public double DiagLen => Math.Sqrt((double)Height * Height + Width * Width);
 
         private double _timeRatio = 0;
 
@@ -224,17 +226,17 @@ namespace ZenriVel.Sequence.MotionEffects
 
         public void AddPaletteEntry(System.Drawing.Color newStartColor, System.Drawing.Color newEndColor, bool active)
         {
-            palette.AddEntry(newStartColor, newEndColor, active);
+            palette.AddEntry(ToSKColor(newStartColor), ToSKColor(newEndColor), active);
         }
 
         public System.Drawing.Color GetColor(int colorIdx)
         {
-            return palette.GetColor(colorIdx, this.TimeRatio);
+            return RenderBitmap.ToColor(palette.GetColor(colorIdx, this.TimeRatio));
         }
 
         public PreMultColor GetPreMultColor(int colorIdx)
         {
-            return new PreMultColor(GetColor(colorIdx));
+            return new PreMultColor(palette.GetColor(colorIdx, this.TimeRatio));
         }
 
         public HSVValue GetHSV(int colorIdx)
@@ -249,7 +251,7 @@ namespace ZenriVel.Sequence.MotionEffects
 
         public PreMultColor GetTransparentColor(System.Drawing.Color color, double alpha01)
         {
-            return new PreMultColor(color, alpha01);
+            return new PreMultColor(ToSKColor(color), alpha01);
         }
 
         public System.Drawing.Color GetMultiColorBlend(double n, bool circular)
@@ -286,7 +288,90 @@ namespace ZenriVel.Sequence.MotionEffects
 
         public void SetColorBlend(int x, int y, double n, bool circular)
         {
-            SetColor(x, y, new PreMultColor(GetMultiColorBlend(n, circular)));
+            SetColor(x, y, new PreMultColor(ToSKColor(GetMultiColorBlend(n, circular))));
+        }
+
+        public void SetHSV(int x, int y, HSVValue hsv)
+        {
+            SetColor(x, y, new PreMultColor(hsv.ToColor()));
+        }
+
+        /// <summary>
+        /// Sets the pixel only when it lies inside the buffer.
+        /// </summary>
+        public void CheckThenSetColor(int x, int y, PreMultColor color)
+        {
+            if (x >= 0 && x < Width && y >= 0 && y < Height)
+            {
+                SetColor(x, y, color);
+            }
+        }
+
+        public void CheckThenSetHSV(int x, int y, HSVValue hsv)
+        {
+            CheckThenSetColor(x, y, new PreMultColor(hsv.ToColor()));
+        }
+
+        public void DrawHorizontlLine(int y, HSVValue hsv)
+        {
+            DrawHorizontlLine(y, new PreMultColor(hsv.ToColor()));
+        }
+
+        /// <summary>
+        /// Sets the whole row y.
+        /// </summary>
+        public void DrawHorizontlLine(int y, PreMultColor color)
+        {
+            for (int x = 0; x < Width; x++)
+            {
+                SetColor(x, y, color);
+            }
+        }
+
+        public void DrawVerticalLine(int x, HSVValue hsv)
+        {
+            DrawVerticalLine(x, new PreMultColor(hsv.ToColor()));
+        }
+
+        /// <summary>
+        /// Sets the whole column x.
+        /// </summary>
+        public void DrawVerticalLine(int x, PreMultColor color)
+        {
+            for (int y = 0; y < Height; y++)
+            {
+                SetColor(x, y, color);
+            }
+        }
+
+        /// <summary>
+        /// Copies the bitmap's pixels in, its top row at the buffer's top row.
+        /// </summary>
+        public void LoadBitmap(System.Drawing.Bitmap b)
+        {
+            LoadBitmapOffset(b, 0, 0);
+        }
+
+        /// <summary>
+        /// As LoadBitmap, with the bitmap moved dx pixels right and dy rows down; pixels that fall
+        /// outside the buffer are dropped.
+        /// </summary>
+        public void LoadBitmapOffset(System.Drawing.Bitmap b, int dx, int dy)
+        {
+            for (int by = 0; by < b.Height; by++)
+            {
+                for (int bx = 0; bx < b.Width; bx++)
+                {
+                    var color = b.GetPixel(bx, by);
+                    // Bitmap rows run top-down and buffer rows bottom-up.
+                    CheckThenSetColor(bx + dx, Height - 1 - by - dy, PreMultColor.FromStdColor(color.A, color.R, color.G, color.B));
+                }
+            }
+        }
+
+        public void LoadBitmapCenter(System.Drawing.Bitmap b)
+        {
+            LoadBitmapOffset(b, (Width - b.Width) / 2, (Height - b.Height) / 2);
         }
 
         public double RandomRange(double num1, double num2)
@@ -359,8 +444,13 @@ namespace ZenriVel.Sequence.MotionEffects
         /// <returns>True if color data retrieve, false if color index is invalid.</returns>
         public bool GetPaletteEntry(int idx, out System.Drawing.Color startColor, out System.Drawing.Color endColor, out bool active)
         {
-            return palette.GetEntry(idx, out startColor, out endColor, out active);
+            var found = palette.GetEntry(idx, out var start, out var end, out active);
+            startColor = RenderBitmap.ToColor(start);
+            endColor = RenderBitmap.ToColor(end);
+            return found;
         }
+
+        private static SKColor ToSKColor(System.Drawing.Color color) => new(color.R, color.G, color.B, color.A);
         #endregion
     }
 }

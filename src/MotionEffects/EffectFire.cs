@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Threading;
 using SkiaSharp;
 using ZenriVel.DotNetShared;
-using ZenriVel.DotNetShared.Parms;
 using static ZenriVel.DotNetShared.ColorUtils;
 
 namespace ZenriVel.Sequence.MotionEffects

@@ -1,5 +1,4 @@
 using ZenriVel.DotNetShared;
-using ZenriVel.Sequence.MotionEffects.EffectDtos;
 using System.Threading;
 
 namespace ZenriVel.Sequence.MotionEffects;

@@ -84,7 +84,7 @@ public class ImageCache
 		}
 	}
 
-	public ImageInfo? GetFile(string filename)
+	public ImageInfo? GetFile(string filename, CancellationToken cancellationToken, int maxPixelDimension)
 	{
 		if (string.IsNullOrEmpty(filename)) return null;
 		if (_imageCache.TryGetValue(filename, out var ci))
@@ -100,7 +100,7 @@ public class ImageCache
 		ImageInfo? info = null;
 		try
 		{
-			info = ImageInfo.LoadFile(filename, 2048);
+			info = ImageInfo.LoadFile(filename, maxPixelDimension);
 
 			//Clean up older items in cache
 			var removeEntries = _imageCache.Where(e => !e.Value.IsEmbedded).ToArray();

@@ -31,6 +31,10 @@ public sealed class ImageInfo: IDisposable {
 	/// Quick property to get the first image, this is normally only one image.
 	/// </summary>
 	public SKBitmap? FirstImage => images.Count > 0 ? images[0].Bitmap : null;
+	/// <summary>
+	/// Length of one run of a .gif animation, the sum of its frame delays; zero for still images.
+	/// </summary>
+	public TimeSpan TotalTime { get; private set; }
 
 	/// <summary>
 	/// Load the given bytes into an SKBitmap
@@ -54,7 +58,8 @@ public sealed class ImageInfo: IDisposable {
 				// Each frame is decoded into its own full-canvas bitmap, indexed by frame number
 				// through SKCodecOptions.
 				codec.GetPixels(imageInfo, targetPixelsPtr, options);
-				result.images.Add(new ImageWithDelay(bitmap, TimeSpan.FromMilliseconds(delay)));
+				result.TotalTime += TimeSpan.FromMilliseconds(delay);
+				result.images.Add(new ImageWithDelay(bitmap, TimeSpan.FromMilliseconds(delay)) { FinishTime = result.TotalTime });
 				}
 			return result;
 			}

@@ -11,5 +11,9 @@ namespace ZenriVel.Sequence.MotionEffects {
 			}
 		public SKBitmap Bitmap { get; init; }
 		public TimeSpan AnimationDelay { get; init; }
+		/// <summary>
+		/// When this frame ends within one run of the animation: its own delay plus those before it.
+		/// </summary>
+		public TimeSpan FinishTime { get; init; }
 		}
 	}

@@ -143,7 +143,7 @@ public static class IntRangeModes
 
     private static double TriangleOscFunction(ParmStartStop range, IRenderTime buffer)
     {
-        var cycle = buffer.EffectTime / 1000 * range.OscillationFrequency;
+        var cycle = buffer.EffectTime / 1000.0 * range.OscillationFrequency;
         // Folds each cycle into a V: the value is at the end value at cycle start and end, and at
         // the start value mid-cycle.
         return range.StartValue + Math.Abs(2 * (cycle % 1) - 1)* range.Span;

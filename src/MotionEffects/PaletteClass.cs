@@ -44,14 +44,14 @@ namespace ZenriVel.Sequence.MotionEffects
         }
 
         [Obfuscation(Exclude = false, Feature = "preset(maximum)")]
-        private void Clear()
+        internal void Clear()
         {
             listActiveColors.Clear();
             listColors.Clear();
         }
 
         [Obfuscation(Exclude = false, Feature = "preset(maximum)")]
-        private void AddEntry(SKColor newStartColor, SKColor newEndColor, bool active)
+        internal void AddEntry(SKColor newStartColor, SKColor newEndColor, bool active)
         {
             if (active)
             {

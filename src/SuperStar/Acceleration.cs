@@ -8,12 +8,13 @@ namespace ZenriVel.Sequence.SuperStar
         public const int ACCELERATION_MAX = 10;
         public const int ACCELERATION_TABLE_SIZE = 1001;
         public const int NBR_OF_ACCELERATION_TABLES = (ACCELERATION_MAX - ACCELERATION_MIN + 1);
-        public static Acceleration Instance { get; } = new Acceleration();
         private readonly short[,] accelerationTableArray = new short[NBR_OF_ACCELERATION_TABLES, ACCELERATION_TABLE_SIZE];
         private static readonly int[] PixelOffsetFromConvergenceArray =
         {
             900, 400, 225, 142, 92, 62, 40, 26, 16, 10,
         };
+        // Static fields initialise in order, so Instance comes after the table its constructor reads.
+        public static Acceleration Instance { get; } = new Acceleration();
 
         private Acceleration()
         {

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Security.Cryptography;
 using System.Text.Json.Serialization;
-using ZenriVel.Cache;
 using SkiaSharp;
 
-using static ZenriVel.Common.SequenceParser;
-using static ZenriVel.Lib.AudioProcessing;
 
 namespace ZenriVel.Sequence.SuperStar
 {

@@ -1,6 +1,4 @@
 using ZenriVel.Sequence.MotionEffects;
-using ZenriVel.Sequence.Render;
-using NAudio.CoreAudioApi;
 using SkiaSharp;
 using System.Collections.Immutable;
 using System.Drawing;
@@ -88,7 +86,7 @@ namespace ZenriVel.Sequence.SuperStar
 			// 250 over 0..400 gives 100.
 			for (int i = 0; i < nbrInterpSteps; i++)
 			{
-				int distortion = Acceleration.Instance.GetTimeDistortion(morphPlan.Acceleration, i, nbrInterpSteps, 1);
+				int distortion = Acceleration.Instance.GetTimeDistortion(morphPlan.Acceleration, i, nbrSteps, 1);
 				interpArray[i] = start + total * distortion / 1000;
 			}
 
@@ -356,10 +354,8 @@ namespace ZenriVel.Sequence.SuperStar
 									swirlRGBW = point.TailEffect.DoShimmerAndTwinkle(swirlRGBW, tailParms, random);
 								}
 							}
-							// Bitmap rows run top-down while point Y runs bottom-up, so the row is
-							// flipped.
-							int y = (bitmap.Height - point.Y) - 1;
-							bitmap.SetColor(point.X, y, swirlRGBW.ToPreMult());
+							// Point Y runs bottom-up, as the bitmap's rows do.
+							bitmap.SetColor(point.X, point.Y, swirlRGBW.ToPreMult());
 						}
 					}
 
@@ -373,8 +369,7 @@ namespace ZenriVel.Sequence.SuperStar
 					{
 						if (clipRect.Contains(point.X, point.Y))
 						{
-							int y = (bitmap.Height - point.Y) - 1;
-							bitmap.SetColor(point.X, y, morphElement.Color.ToPreMult());
+							bitmap.SetColor(point.X, point.Y, morphElement.Color.ToPreMult());
 						}
 					}
 				}

@@ -5,7 +5,7 @@ namespace Microsoft.CodeAnalysis
     /// <summary>
     /// Marker attribute declared locally so code can reference it by this name.
     /// </summary>
-    internal sealed class EmbeddedAttribute : Attribute
+    internal sealed partial class EmbeddedAttribute : Attribute
     {
     }
 }

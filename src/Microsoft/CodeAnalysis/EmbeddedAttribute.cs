@@ -3,4 +3,4 @@ namespace Microsoft.CodeAnalysis;
 /// <summary>
 /// An empty marker attribute; its presence is all that matters.
 /// </summary>
-sealed class EmbeddedAttribute : Attribute { }
+sealed partial class EmbeddedAttribute : Attribute { }

@@ -13,6 +13,8 @@ namespace System.Runtime.CompilerServices
         AllowMultiple = false)]
     internal sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
+
         /// <summary>
         /// Initializes with the given flag.
         /// </summary>

@@ -12,6 +12,8 @@ namespace System.Runtime.CompilerServices;
     AllowMultiple = false)]
 internal sealed partial class NullableContextAttribute : Attribute
 {
+    public readonly byte Flag;
+
     /// <summary>
     /// Initializes with the given flag.
     /// </summary>
