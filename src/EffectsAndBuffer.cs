@@ -252,7 +252,7 @@ namespace ZenriVel.Sequence
             if (!effects.TryGetValue(newEffectInfo.ToString(), out EffectBase value))
             {
                 //can't find it, so we will use nothing....
-                SetEffectAndInfoInternal(EffectCollection.Instance.NoneInfo, effects[CurrentEffectInfo.ToString()]);
+                SetEffectAndInfoInternal(EffectCollection.Instance.NoneInfo, effects[EffectCollection.Instance.NoneInfo.ToString()]);
             }
             else
             {

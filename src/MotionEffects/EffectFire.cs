@@ -8,7 +8,7 @@ using static ZenriVel.DotNetShared.ColorUtils;
 namespace ZenriVel.Sequence.MotionEffects
 {
     [Obfuscation(Exclude = true)]
-    internal sealed class EffectFire : JalneVia
+    internal sealed class EffectFire : EffectBaseRALLEREX
     {
         private readonly ParmStartStop height = new("Height", 10, 100, "Low", "High", null, true);
         private readonly ParmStartStop hueShift = new("Hue Shift", 0, 360, "0°", "360°", null, true);

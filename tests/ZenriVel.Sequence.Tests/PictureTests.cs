@@ -101,4 +101,41 @@ public sealed class PictureTests : IDisposable
         Assert.NotSame(loaded[1], cache.GetFile(paths[1], CancellationToken.None, 2048));
         Assert.Same(loaded[24], cache.GetFile(paths[24], CancellationToken.None, 2048));
     }
+
+    [Fact]
+    public void PictureFileStepsThroughGifFramesByEffectTime()
+    {
+        var parm = new ParmPictureFile("Picture") { Value = Save("anim.gif", TwoFrameGif()) };
+
+        Assert.True(parm.CheckImage(0, CancellationToken.None));
+        Assert.Equal(SKColors.Red, parm.CurrentImage!.GetPixel(0, 0));
+        Assert.False(parm.CheckImage(60, CancellationToken.None));
+        Assert.True(parm.CheckImage(150, CancellationToken.None));
+        Assert.Equal(SKColors.Blue, parm.CurrentImage!.GetPixel(0, 0));
+        // 450 ms is 50 ms into the second run of the 400 ms loop.
+        Assert.True(parm.CheckImage(450, CancellationToken.None));
+        Assert.Equal(SKColors.Red, parm.CurrentImage!.GetPixel(0, 0));
+
+        parm.Value = null;
+        Assert.False(parm.CheckImage(0, CancellationToken.None));
+        Assert.Null(parm.CurrentImage);
+    }
+
+    [Fact]
+    public void FilePathsBelowTheCurrentFolderAreSavedRelativeToIt()
+    {
+        var path = new ParmFilePath("File") { Value = Path.Combine(Environment.CurrentDirectory, "pics", "a b.png") };
+        Assert.Equal("pics%2Fa%20b.png", path.ToString());
+
+        var copy = new ParmMovieFile("Movie");
+        copy.FromString(path.ToString());
+        Assert.Equal(path.Value, copy.Value);
+
+        path.Value = Path.Combine(folder, "x.png");
+        Assert.Equal(Uri.EscapeDataString(path.Value), path.ToString());
+        path.FromString("");
+        Assert.Equal("", path.Value);
+        path.FromString(EffectConstants.EmbeddedFilePrefix + "logo");
+        Assert.Equal(EffectConstants.EmbeddedFilePrefix + "logo", path.Value);
+    }
 }
