@@ -53,6 +53,7 @@ public sealed class EffectCollection
         Register<EffectSnowflakes>();
         Register<EffectArchimedesSpiral>();
         Register<EffectAudio>();
+        Register<EffectSketch>();
     }
 
     public static EffectCollection Instance { get; } = new();

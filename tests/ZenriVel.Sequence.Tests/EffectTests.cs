@@ -211,7 +211,7 @@ public class EffectTests
         Assert.Throws<Exception>(() => generator.String2Parms("Nope:FFFF0000,1:1", 0, 10));
         Assert.Throws<Exception>(() => generator.String2Parms("Fire:FFFF0000,1", 0, 10));
         Assert.Equal("Archimedes Spiral", EffectCollection.Instance.EffectTypes["ArchimedesSpiral"].Description);
-        Assert.Equal(["None", "Hold", "Fire", "Twinkle", "Snowflakes", "ArchimedesSpiral", "Audio"], EffectCollection.Instance.EffectTypes.Keys);
+        Assert.Equal(["None", "Hold", "Fire", "Twinkle", "Snowflakes", "ArchimedesSpiral", "Audio", "Sketch"], EffectCollection.Instance.EffectTypes.Keys);
     }
 
     [Fact]
