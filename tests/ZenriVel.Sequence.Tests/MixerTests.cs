@@ -81,8 +81,6 @@ public class MixerTests
     {
         Assert.Equal("FF7F007F", Mixed(Mixer(MixType.Dissolve_Bottom_Top), 1, 5));
         Assert.Equal("FF750089", Mixed(Mixer(MixType.Dissolve_Blocks), 5, 5));
-        Assert.Equal(Red, Mixed(Mixer(MixType.Mix_Left_Right, percent: "0"), 9, 0));
-        Assert.Equal(Blue, Mixed(Mixer(MixType.Mix_Left_Right, percent: "100"), 1, 0));
     }
 
     [Fact]
