@@ -67,7 +67,7 @@ namespace ZenriVel.Sequence {
         /// </summary>
         /// <param name="speedRatio">Real speed</param>
         /// <returns>Speed percent (-50 to 100)</returns>
-        public static int FromSpeedRatio(double speedRatio) => (int)((speedRatio * 100.0) - 100.0);
+        public static int FromSpeedRatio(double speedRatio) => (int)Math.Round((speedRatio * 100.0) - 100.0);
 
         /// <summary>
         /// Tries to parse LoopEffect from string

@@ -104,8 +104,8 @@ public class ParmRange : IParm
 			var parts = stringValue[1..].Split(delim);
 			if (parts.Length >= 2)
 			{
-				_ = int.TryParse(parts[0], out start);
-				_ = int.TryParse(parts[1], out end);
+				start = int.TryParse(parts[0], out var parsedStart) ? parsedStart : start;
+				end = int.TryParse(parts[1], out var parsedEnd) ? parsedEnd : end;
 			}
 		}
 

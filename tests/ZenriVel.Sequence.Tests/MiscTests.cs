@@ -68,6 +68,7 @@ public class MiscTests
         Assert.Equal((100, -50), (clamped.LoopCount, clamped.SpeedModifierPercent));
         Assert.Equal("Loops: 1, Speed mod: none", new LoopEffect().UserDescription);
         Assert.Equal(50, LoopEffect.FromSpeedRatio(1.5));
+        Assert.All(Enumerable.Range(-50, 151), p => Assert.Equal(p, LoopEffect.FromSpeedRatio(LoopEffect.ToSpeedRatio(p))));
         Assert.False(LoopEffect.TryParse("x|1", out _));
         Assert.False(LoopEffect.TryParse("1|2|3", out _));
         Assert.False(LoopEffect.TryParse("", out _));

@@ -100,6 +100,11 @@ public class ParmTests
         Assert.Equal("R30R40", range.ToString());
         range.FromString("");
         Assert.Equal("R0R100", range.ToString());
+        var bounded = new ParmRange("Range", 5, 100, 10, false);
+        bounded.FromString("RaRb");
+        Assert.Equal("R5R100", bounded.ToString());
+        bounded.FromString("R20Rb");
+        Assert.Equal("R20R100", bounded.ToString());
 
         var sides = new ParmSides("Sides");
         sides.FromString("T");
