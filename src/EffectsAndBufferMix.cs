@@ -747,9 +747,9 @@ public sealed class EffectsAndBufferMix : IDisposable
             case MixBrightnessMode.blink_in_unison:
             {
                 // For example, value 10 gives a period of 12 ticks: dark for 6 ticks, then lit for
-                // 6. Value 20 gives period 2, blinking every tick. Values above 21 make the period
-                // zero or negative.
-                var blinkPeriod = 20 - BrightnessModeValue + 2;
+                // 6. Value 20 gives period 2, blinking every tick. Values above 20 give period 1,
+                // which never goes dark.
+                var blinkPeriod = Math.Max(1, 20 - BrightnessModeValue + 2);
                 var halfPeriod = blinkPeriod / 2;
                 if (CurrentTick % blinkPeriod < halfPeriod)
                 {

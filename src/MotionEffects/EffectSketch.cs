@@ -149,7 +149,7 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
                 SKColor color = groupNode.Colors.GetColor(i, (double)timeRatio);
                 foreach (SKPath item in list2)
                 {
-                    SKShader? sKShader = CreateShader(item, groupNode, timeRatio);
+                    using SKShader? sKShader = CreateShader(item, groupNode, timeRatio);
                     if (sKShader == null)
                     {
                         sKPaint.Color = color;
@@ -224,7 +224,7 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
                     SKPath sKPath = new SKPath();
                     foreach (SketchPath path in groupNode.Paths)
                     {
-                        SKPath graphicsPath3 = path.GetGraphicsPath(renderParms.Width, renderParms.Height);
+                        using SKPath graphicsPath3 = path.GetGraphicsPath(renderParms.Width, renderParms.Height);
                         if (graphicsPath3 != null)
                         {
                             sKPath.AddPath(graphicsPath3);
@@ -310,10 +310,10 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
 
     private static SKShader? CreateLinearGradient(SKPath path, SKColor[] gradientColors, SKShaderTileMode tileMode)
     {
-        using SKPathMeasure sKPathMeasure = new SKPathMeasure(path, true, 1f);
+        using SKPathMeasure sKPathMeasure = new SKPathMeasure(path, false, 1f);
         SKPoint sKPoint = path.Points[0];
         SKPoint sKPoint2 = path.LastPoint;
-        if (sKPathMeasure.IsClosed)
+        if (sKPathMeasure.IsClosed || sKPoint2 == sKPoint)
         {
             // A closed path ends where it starts, so the point halfway along the outline is used
             // as the gradient end instead.
@@ -410,7 +410,7 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
                         SKColor[] array2 = new SKColor[19];
                         // This rotates the 18 blended colours so the sequence starts near the
                         // direction of the path's first point. Each slot spans 20 degrees.
-                        int num2 = Convert.ToInt32(((double)num + 270.0) / 20.0) % array2.Length;
+                        int num2 = Convert.ToInt32(((double)num + 270.0) / 20.0) % 18;
                         for (int j = 0; j < 18; j++)
                         {
                             // The colour list is sampled evenly around the circle. For example,

@@ -301,9 +301,9 @@ namespace ZenriVel.Sequence.MotionEffects
                 // Cos + 1 keeps vertical motion downward for any slant, and Y decreases as a flake
                 // falls since row 0 is the bottom where piles are drawn.
                 dy -= speed / 20.0 * (System.Math.Cos(adjAngle) + 1.0);
-                // check for wraparound
+                // check for wraparound; a position that would round to column bufferWi wraps to 0
                 while (dx < 0.0) dx += bufferWi;
-                while (dx > bufferWi) dx -= bufferWi;
+                while (dx >= bufferWi - 0.5) dx -= bufferWi;
             }
         }
     }

@@ -47,9 +47,9 @@ internal static class EffectUtils
         using var canvas = new SKCanvas(bitmap);
         using var g = new SKGraphicsAdapterAntiAlias(canvas, antiAlias);
         RSize actualSize = HtmlRendererUtils.MeasureHtmlByRestrictions(g, htmlContainer, minSize.Convert(), maxSize.Convert());
-        // The measured size is rounded to whole pixels, so the bitmap size and the layout size
-        // agree.
-        return new RSize(Convert.ToInt32(actualSize.Width), Convert.ToInt32(actualSize.Height));
+        // The measured size is rounded up to whole pixels, so the bitmap size and the layout size
+        // agree without clipping.
+        return new RSize(Math.Ceiling(actualSize.Width), Math.Ceiling(actualSize.Height));
     }
 
     /// <summary>
@@ -114,11 +114,12 @@ internal static class EffectUtils
             return;
         }
 
+        using var shader = SKShader.CreateRadialGradient(center, circleRadius, twoColors, SKShaderTileMode.Clamp);
         using var p = new SKPaint
         {
             Style = SKPaintStyle.Fill,
             IsAntialias = true,
-            Shader = SKShader.CreateRadialGradient(center, circleRadius, twoColors, SKShaderTileMode.Clamp)
+            Shader = shader
         };
         canvas.DrawCircle(center, circleRadius, p);
     }

@@ -45,7 +45,10 @@ public class ImageCache
 	public bool MakeEmbedded(string filepath, string embeddedName, int maxPixelDimension, int scaledImagedQuality = 70)
 	{
 		var ci = new CacheEntry(ImageInfo.LoadFile(filepath, maxPixelDimension, scaledImagedQuality));
-		return (_imageCache.TryAdd(embeddedName, ci));
+		if (_imageCache.TryAdd(embeddedName, ci)) { return true; }
+		// An existing name is kept, so the image just loaded is released.
+		ci.Dispose();
+		return false;
 	}
 
 	public void Clear()

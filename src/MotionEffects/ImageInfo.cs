@@ -85,9 +85,10 @@ public sealed class ImageInfo: IDisposable {
 		origInfo.Dispose();
 
 		using var scaledStream = new System.IO.MemoryStream();
-		// The scaled bitmap is re-encoded in the source format at the given quality, so RawBytes
-		// matches the bitmap actually held.
-		scaleBitmap.Encode(scaledStream, codec.EncodedFormat, scaledImagedQuality);
+		// The scaled bitmap is re-encoded in the source format at the given quality, or as PNG
+		// where that format has no encoder, so RawBytes matches the bitmap actually held.
+		if (!scaleBitmap.Encode(scaledStream, codec.EncodedFormat, scaledImagedQuality))
+			scaleBitmap.Encode(scaledStream, SKEncodedImageFormat.Png, scaledImagedQuality);
 		return new ImageInfo(scaledStream.ToArray()) { images = { new ImageWithDelay(scaleBitmap, TimeSpan.MaxValue) } };
 		}
 

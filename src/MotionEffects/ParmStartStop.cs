@@ -88,14 +88,15 @@ public class ParmStartStop(string label, int minValue, int maxValue, string labe
 		if (!string.IsNullOrEmpty(stringValue))
 		{
 			var firstChar = stringValue[0];
-			// A leading digit or minus sign means the simple locked form; Convert.ToInt32 throws
-			// on text like "5x" instead of returning false.
+			// A leading digit or minus sign means the simple locked form; text like "5x" returns
+			// false with both values 0.
 			if (char.IsDigit(firstChar) || firstChar == '-')
 			{
 				mode = IntRangeMode.Locked;
-				startValue = endValue = Convert.ToInt32(stringValue, CultureInfo.InvariantCulture);
+				var parsed = int.TryParse(stringValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out startValue);
+				endValue = startValue;
 				freq = DefaultFrequency;
-				return true;
+				return parsed;
 			}
 
 			var parts = stringValue[1..].Split(firstChar);

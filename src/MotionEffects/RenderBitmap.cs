@@ -175,8 +175,8 @@ class RenderBitmap : IRenderResult
         var color = ToColor(skcolor);
 
         // Same clamping as GetColorBlend, keeping the positions ordered for the blend.
-        endPosition = Math.Clamp(endPosition, startPosition + 0.001f, 1); // between 0.001f and 1.0f
-        startPosition = Math.Clamp(startPosition, 0, endPosition - 0.001f); // between 0.0f and endPosition - 0.001f
+        endPosition = Math.Min(1, Math.Max(startPosition + 0.001f, endPosition)); // between 0.001f and 1.0f
+        startPosition = Math.Max(0, Math.Min(endPosition - 0.001f, startPosition)); // between 0.0f and endPosition - 0.001f
 
         var colors = new List<Color>();
         var positions = new List<float>();

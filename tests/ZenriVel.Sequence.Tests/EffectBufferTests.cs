@@ -52,6 +52,8 @@ public class EffectBufferTests
         Assert.Equal([0, 0.199, 0.4, 0.601, 1], doughnut.Positions.Select(p => Math.Round(p, 3)));
         Assert.Equal(Color.Transparent, doughnut.Colors[0]);
         Assert.Equal(Color.Red, doughnut.Colors[4]);
+        // A ring that starts at the very edge is clamped, not refused.
+        Assert.Equal([0, 0.998, 0.9995, 1], RenderBitmap.GetColorBlendDoughnut(SKColors.Red, 1f, 1f, true, false).Positions.Select(p => Math.Round(p, 4)));
     }
 
     [Fact]

@@ -113,6 +113,8 @@ public class MixerTests
         Assert.Equal("00000000", Mixed(blink, 0, 0));
         blink.DoTick(8, null!);
         Assert.Equal(Red, Mixed(blink, 0, 0));
+        // Above 20 the period stays at one tick and never goes dark.
+        Assert.Equal(Red, Mixed(Mixer(MixType.Mix_Maximum, mode: MixBrightnessMode.blink_in_unison, brightness: 22), 0, 0));
 
         // After one tick at 20 the fade stands at sin(0.4) / 2 + 0.5 = 0.69.
         var fade = Mixer(MixType.Mix_Maximum, mode: MixBrightnessMode.fade_in_and_out, brightness: 20);

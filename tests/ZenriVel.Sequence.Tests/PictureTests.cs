@@ -51,6 +51,11 @@ public sealed class PictureTests : IDisposable
         Assert.Equal((150, 50), (scaled.FirstImage!.Width, scaled.FirstImage.Height));
         using var rescaled = SKBitmap.Decode(scaled.RawBytes);
         Assert.Equal(150, rescaled.Width);
+        // A format with no encoder is kept as PNG.
+        using var bmpStream = new MemoryStream();
+        using (var bmp = new System.Drawing.Bitmap(300, 100)) bmp.Save(bmpStream, System.Drawing.Imaging.ImageFormat.Bmp);
+        using var scaledBmp = ImageInfo.LoadBytes(bmpStream.ToArray(), maxPixelDimension: 150);
+        Assert.Equal(150, SKBitmap.Decode(scaledBmp.RawBytes).Width);
 
         using var gif = ImageInfo.LoadBytes(TwoFrameGif());
         Assert.Equal(2, gif.FrameCount);

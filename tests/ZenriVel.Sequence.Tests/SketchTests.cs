@@ -120,6 +120,11 @@ public class SketchTests
         Assert.True(buffer.GetColor(1, 19) is { R: > 240, B: < 15 });
         Assert.True(buffer.GetColor(20, 19) is { R: > 100 and < 155, B: > 100 and < 155 });
         Assert.True(buffer.GetColor(38, 19) is { R: < 15, B: > 240 });
+
+        // An open path's gradient ends at its last point: a U turned on its side ends blue.
+        var open = Draw(Group(colors: "FFFF0000-1;FF0000FF-1", pattern: "Linear"), Path("M 0.0625 0.1375 L 0.9375 0.1375 L 0.9375 0.8875 L 0.0625 0.8875"));
+        Assert.True(open.GetColor(20, 34) is { R: > 240, B: < 15 });
+        Assert.True(open.GetColor(3, 4) is { R: < 15, B: > 240 });
     }
 
     [Fact]
