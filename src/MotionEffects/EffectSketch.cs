@@ -64,29 +64,29 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
     public override IRenderResult? Render(IRenderParms renderParms, CancellationToken token)
     {
         RenderSkia.CheckSize(renderParms, ref buffer);
-        using SKCanvas sKCanvas = new SKCanvas(buffer.Bitmap);
-        float valueF = rotation.GetValueF(renderParms.Time);
-        float valueF2 = leftRight.GetValueF(renderParms.Time);
-        float valueF3 = topBottom.GetValueF(renderParms.Time);
-        int value = widthParm.GetValue(renderParms.Time);
-        int value2 = heightParm.GetValue(renderParms.Time);
+        using SKCanvas canvas = new SKCanvas(buffer.Bitmap);
+        float rotationAngle = rotation.GetValueF(renderParms.Time);
+        float leftRightPercent = leftRight.GetValueF(renderParms.Time);
+        float topBottomPercent = topBottom.GetValueF(renderParms.Time);
+        int widthPercent = widthParm.GetValue(renderParms.Time);
+        int heightPercent = heightParm.GetValue(renderParms.Time);
         // Offsets are percentages of three canvas widths, so the -50..50 range moves the drawing
         // up to 1.5 canvas sizes either way. For example, width 200 and value 25 gives 3 * 200 *
         // 0.25 = 150 px.
-        float dx = 3f * (float)renderParms.Width * (valueF2 / 100f);
-        float dy = 3f * (float)renderParms.Height * (valueF3 / 100f);
+        float dx = 3f * renderParms.Width * (leftRightPercent / 100f);
+        float dy = 3f * renderParms.Height * (topBottomPercent / 100f);
         // The canvas size cancels out, so the scale is just the percentage over 100. For example,
         // 100 gives 1.0 and 400 gives 4.0.
-        float x = (float)(renderParms.Width * value / 100f) / (float)renderParms.Width;
-        float y = (float)(renderParms.Height * value2 / 100f) / (float)renderParms.Height;
-        float num = (float)renderParms.DiagLen;
+        float scaleX = renderParms.Width * widthPercent / 100f / renderParms.Width;
+        float scaleY = renderParms.Height * heightPercent / 100f / renderParms.Height;
+        float diagonal = (float)renderParms.DiagLen;
         int millisecondsSinceLastRender = GetMillisecondsSinceLastRender(renderParms.Time);
         // The order matters: move to the anchor plus offset, rotate, scale, then move back. This
         // makes rotation and scaling pivot on the anchor point instead of the top-left corner.
-        sKCanvas.Translate((float)renderParms.Width * anchor.OriginX + dx, (float)renderParms.Height * anchor.OriginY + dy);
-        sKCanvas.RotateDegrees(valueF);
-        sKCanvas.Scale(x, y);
-        sKCanvas.Translate(0f - (float)renderParms.Width * anchor.OriginX, 0f - (float)renderParms.Height * anchor.OriginY);
+        canvas.Translate(renderParms.Width * anchor.OriginX + dx, renderParms.Height * anchor.OriginY + dy);
+        canvas.RotateDegrees(rotationAngle);
+        canvas.Scale(scaleX, scaleY);
+        canvas.Translate(-renderParms.Width * anchor.OriginX, -renderParms.Height * anchor.OriginY);
         foreach (SketchGroup groupNode in sketch.GroupNodes)
         {
             if (groupNode.Nodes.Count == 0)
@@ -94,90 +94,90 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
                 continue;
             }
             float timeRatio = (float)groupNode.Progress.GetValue01(renderParms.Time);
-            List<SKPath> list = GetPaths(groupNode, timeRatio, renderParms).ToList();
-            List<SKPath> list2 = ApplyChase(list, groupNode.Chase.Value, (float)groupNode.ChaseLength.GetValue01(renderParms.Time), timeRatio).ToList();
-            using SKPaint sKPaint = new SKPaint();
-            sKPaint.Style = ((!groupNode.IsFill.Value) ? SKPaintStyle.Stroke : SKPaintStyle.Fill);
-            sKPaint.IsAntialias = true;
-            float num2 = (float)groupNode.StrokeWidth.GetValue01(renderParms.Time);
+            List<SKPath> paths = GetPaths(groupNode, timeRatio, renderParms).ToList();
+            List<SKPath> chasedPaths = ApplyChase(paths, groupNode.Chase.Value, (float)groupNode.ChaseLength.GetValue01(renderParms.Time), timeRatio).ToList();
+            using SKPaint paint = new SKPaint();
+            paint.Style = ((!groupNode.IsFill.Value) ? SKPaintStyle.Stroke : SKPaintStyle.Fill);
+            paint.IsAntialias = true;
+            float strokeWidth01 = (float)groupNode.StrokeWidth.GetValue01(renderParms.Time);
             // At 0 the stroke is 1 px wide, and at 1 it is half the diagonal. Values in between
             // blend linearly.
-            sKPaint.StrokeWidth = 1f - num2 + num2 * num * 0.5f;
-            sKPaint.StrokeCap = groupNode.LineCap.Value;
+            paint.StrokeWidth = 1f - strokeWidth01 + strokeWidth01 * diagonal * 0.5f;
+            paint.StrokeCap = groupNode.LineCap.Value;
             // The miter limit scales with the diagonal so the same setting looks alike on any
             // display size.
-            sKPaint.StrokeMiter = num * 0.25f * (float)groupNode.MiterLimit.GetValue01(renderParms.Time);
-            sKPaint.StrokeJoin = ((groupNode.LineCap.Value == SKStrokeCap.Round) ? SKStrokeJoin.Round : SKStrokeJoin.Miter);
-            int value3 = groupNode.Blur.GetValue(renderParms.Time);
-            if (value3 > 0)
+            paint.StrokeMiter = diagonal * 0.25f * (float)groupNode.MiterLimit.GetValue01(renderParms.Time);
+            paint.StrokeJoin = ((groupNode.LineCap.Value == SKStrokeCap.Round) ? SKStrokeJoin.Round : SKStrokeJoin.Miter);
+            int blur = groupNode.Blur.GetValue(renderParms.Time);
+            if (blur > 0)
             {
                 // Blur is relative to the diagonal. For example, a diagonal of 1000 and a blur of
                 // 10 gives a sigma of 5.
-                sKPaint.MaskFilter = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, num * (float)value3 * 0.0005f);
+                paint.MaskFilter = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, diagonal * blur * 0.0005f);
             }
-            float num3 = num * (float)groupNode.DashOn.GetValue01(renderParms.Time);
-            float num4 = num * (float)groupNode.DashOff.GetValue01(renderParms.Time);
-            float num5 = num3 + num4;
-            float num6 = 0f;
-            float num7 = 0f;
+            float dashOn = diagonal * (float)groupNode.DashOn.GetValue01(renderParms.Time);
+            float dashOff = diagonal * (float)groupNode.DashOff.GetValue01(renderParms.Time);
+            float dashPeriod = dashOn + dashOff;
+            float dashPhase = 0f;
+            float phaseStep = 0f;
             // Dashing applies only to strokes with a non-zero period. Each active colour then gets
             // its own dash, interleaved with the others.
-            bool flag = sKPaint.Style == SKPaintStyle.Stroke && num5 > 0f;
+            bool isDashed = paint.Style == SKPaintStyle.Stroke && dashPeriod > 0f;
             // With no dashing, the loop runs once and the shader or the first colour paints the
             // whole path.
-            int num8 = ((!flag) ? 1 : groupNode.Colors.ActiveColorCount);
+            int colorPasses = ((!isDashed) ? 1 : groupNode.Colors.ActiveColorCount);
             // One full cycle holds one on/off period per colour. For example, on 10, off 5 and 3
             // colours give a period of 15 and a cycle of 45.
-            float num9 = num5 * (float)num8;
-            if (flag)
+            float dashCycle = dashPeriod * colorPasses;
+            if (isDashed)
             {
                 // DashState is kept as a fraction of the full cycle, so only its fractional part
                 // matters. The result is the phase in pixels.
-                num6 = groupNode.DashState % 1f * num9;
-                num7 = num5;
+                dashPhase = groupNode.DashState % 1f * dashCycle;
+                phaseStep = dashPeriod;
                 // Each colour's gap is widened to cover the other colours' periods. With the
                 // numbers above, the gap becomes 5 + 2 * 15 = 35, and the pattern still repeats
                 // every 45.
-                num4 += (float)(num8 - 1) * num5;
+                dashOff += (colorPasses - 1) * dashPeriod;
             }
-            for (int i = 0; i < num8; i++)
+            for (int i = 0; i < colorPasses; i++)
             {
-                if (flag)
+                if (isDashed)
                 {
-                    sKPaint.PathEffect = SKPathEffect.CreateDash(new float[2] { num3, num4 }, num6);
+                    paint.PathEffect = SKPathEffect.CreateDash(new float[2] { dashOn, dashOff }, dashPhase);
                 }
-                SKColor color = groupNode.Colors.GetColor(i, (double)timeRatio);
-                foreach (SKPath item in list2)
+                SKColor color = groupNode.Colors.GetColor(i, timeRatio);
+                foreach (SKPath path in chasedPaths)
                 {
-                    using SKShader? sKShader = CreateShader(item, groupNode, timeRatio);
-                    if (sKShader == null)
+                    using SKShader? shader = CreateShader(path, groupNode, timeRatio);
+                    if (shader == null)
                     {
-                        sKPaint.Color = color;
+                        paint.Color = color;
                     }
                     else
                     {
-                        sKPaint.Shader = sKShader;
+                        paint.Shader = shader;
                     }
-                    sKCanvas.DrawPath(item, sKPaint);
+                    canvas.DrawPath(path, paint);
                 }
                 // Each colour is shifted by one period, so colour phases run 0, 15, 30 and fill
                 // the other colours' gaps.
-                num6 += num7;
+                dashPhase += phaseStep;
             }
             // Union drops duplicates, so a path that appears in both lists is disposed only once.
-            foreach (SKPath item2 in list.Union(list2))
+            foreach (SKPath path in paths.Union(chasedPaths))
             {
-                ((SKNativeObject)item2).Dispose();
+                path.Dispose();
             }
-            if (num9 > 0f)
+            if (dashCycle > 0f)
             {
                 // The speed is divided by the cycle length, so the visible pixel speed does not
                 // change with the number of colours or dash sizes. It is also scaled by the
                 // elapsed milliseconds, so motion stays steady when frames are dropped or delayed.
-                float num10 = groupNode.DashSpeed.GetValue(renderParms.Time) / 50f * 2f / num9 * (num / 50f) * ((float)millisecondsSinceLastRender / 50f);
+                float dashStep = groupNode.DashSpeed.GetValue(renderParms.Time) / 50f * 2f / dashCycle * (diagonal / 50f) * (millisecondsSinceLastRender / 50f);
                 // Subtracting here makes the dashes move along the path when the speed is
                 // positive. State persists across frames until ResetStateInner clears it.
-                groupNode.DashState -= num10;
+                groupNode.DashState -= dashStep;
             }
         }
         return buffer;
@@ -189,9 +189,9 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
         {
             case SketchGroup.CombineMode.None:
                 {
-                    foreach (SketchPath path2 in groupNode.Paths)
+                    foreach (SketchPath path in groupNode.Paths)
                     {
-                        SKPath graphicsPath = path2.GetGraphicsPath(renderParms.Width, renderParms.Height);
+                        SKPath graphicsPath = path.GetGraphicsPath(renderParms.Width, renderParms.Height);
                         if (graphicsPath != null)
                         {
                             yield return graphicsPath;
@@ -201,36 +201,36 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
                 }
             case SketchGroup.CombineMode.Morph:
                 {
-                    List<SketchPath> list = groupNode.Paths.ToList();
+                    List<SketchPath> paths = groupNode.Paths.ToList();
                     // The progress is spread across the gaps between consecutive paths. For
                     // example, 3 paths and a ratio of 0.6 give 1.2, which morphs path 1 toward
                     // path 2 at t = 0.2.
-                    float num = timeRatio * (float)(list.Count - 1);
-                    int morphPathIndex1 = (int)num;
+                    float position = timeRatio * (paths.Count - 1);
+                    int morphPathIndex1 = (int)position;
                     int morphPathIndex2 = morphPathIndex1 + 1;
-                    List<SKPoint> pts = list[morphPathIndex1].GetFlattenedPoints(renderParms.Width, renderParms.Height);
+                    List<SKPoint> pts = paths[morphPathIndex1].GetFlattenedPoints(renderParms.Width, renderParms.Height);
                     // When the ratio reaches 1, the first index is the last path and there is
                     // nothing to morph toward, so null is passed with t = 0.
-                    List<SKPoint>? pts2 = ((morphPathIndex2 >= list.Count) ? null : list[morphPathIndex2].GetFlattenedPoints(renderParms.Width, renderParms.Height));
-                    float t = num - (float)morphPathIndex1;
-                    SKPath graphicsPath2 = SKPathInterpolation.Interpolate(pts, pts2, t, false);
-                    yield return graphicsPath2;
+                    List<SKPoint>? nextPts = ((morphPathIndex2 >= paths.Count) ? null : paths[morphPathIndex2].GetFlattenedPoints(renderParms.Width, renderParms.Height));
+                    float t = position - morphPathIndex1;
+                    SKPath morphedPath = SKPathInterpolation.Interpolate(pts, nextPts, t, false);
+                    yield return morphedPath;
                     break;
                 }
             case SketchGroup.CombineMode.Append:
                 {
                     // All paths are merged into one, so chase trimming and gradients treat the
                     // group as a single shape.
-                    SKPath sKPath = new SKPath();
+                    SKPath combinedPath = new SKPath();
                     foreach (SketchPath path in groupNode.Paths)
                     {
-                        using SKPath graphicsPath3 = path.GetGraphicsPath(renderParms.Width, renderParms.Height);
-                        if (graphicsPath3 != null)
+                        using SKPath graphicsPath = path.GetGraphicsPath(renderParms.Width, renderParms.Height);
+                        if (graphicsPath != null)
                         {
-                            sKPath.AddPath(graphicsPath3);
+                            combinedPath.AddPath(graphicsPath);
                         }
                     }
-                    yield return sKPath;
+                    yield return combinedPath;
                     break;
                 }
         }
@@ -238,63 +238,63 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
 
     private static IEnumerable<SKPath> ApplyChase(IEnumerable<SKPath> paths, SketchGroup.ChaseType chaseType, float chaseLength, float timeRatio)
     {
-        using SKPaint sKPaint = new SKPaint();
+        using SKPaint paint = new SKPaint();
         switch (chaseType)
         {
             case SketchGroup.ChaseType.Fill_Start_to_End:
                 // With no chase type set, no path effect is added and the paths come back as
                 // untrimmed copies.
-                sKPaint.PathEffect = SKPathEffect.CreateTrim(Math.Max(timeRatio - chaseLength, 0f), timeRatio);
+                paint.PathEffect = SKPathEffect.CreateTrim(Math.Max(timeRatio - chaseLength, 0f), timeRatio);
                 break;
             case SketchGroup.ChaseType.Fill_End_to_Start:
-                sKPaint.PathEffect = SKPathEffect.CreateTrim(1f - timeRatio, 1f - Math.Max(timeRatio - chaseLength, 0f));
+                paint.PathEffect = SKPathEffect.CreateTrim(1f - timeRatio, 1f - Math.Max(timeRatio - chaseLength, 0f));
                 break;
             case SketchGroup.ChaseType.Fill_Inside_Out:
                 {
-                    float num11 = timeRatio / 2f;
-                    float num12 = 0.5f - num11;
-                    float num13 = 0.5f + num11;
-                    float num14 = chaseLength / 2f;
+                    float halfRatio = timeRatio / 2f;
+                    float innerStart = 0.5f - halfRatio;
+                    float innerEnd = 0.5f + halfRatio;
+                    float halfLength = chaseLength / 2f;
                     // Two trims grow outward from the midpoint. Clamping at 0.5 keeps each
                     // trailing edge on its own half.
-                    sKPaint.PathEffect = SKPathEffect.CreateSum(SKPathEffect.CreateTrim(num12, Math.Min(0.5f, num12 + num14)), SKPathEffect.CreateTrim(Math.Max(0.5f, num13 - num14), num13));
+                    paint.PathEffect = SKPathEffect.CreateSum(SKPathEffect.CreateTrim(innerStart, Math.Min(0.5f, innerStart + halfLength)), SKPathEffect.CreateTrim(Math.Max(0.5f, innerEnd - halfLength), innerEnd));
                     break;
                 }
             case SketchGroup.ChaseType.Fill_Outside_In:
                 {
-                    float num = timeRatio / 2f;
-                    float num2 = 1f - num;
-                    float num3 = chaseLength / 2f;
-                    sKPaint.PathEffect = SKPathEffect.CreateSum(SKPathEffect.CreateTrim(num - num3, num), SKPathEffect.CreateTrim(num2, num2 + num3));
+                    float halfRatio = timeRatio / 2f;
+                    float outerStart = 1f - halfRatio;
+                    float halfLength = chaseLength / 2f;
+                    paint.PathEffect = SKPathEffect.CreateSum(SKPathEffect.CreateTrim(halfRatio - halfLength, halfRatio), SKPathEffect.CreateTrim(outerStart, outerStart + halfLength));
                     break;
                 }
             case SketchGroup.ChaseType.Chase_Start_to_End:
                 // The window of length chaseLength runs from [-L, 0] at ratio 0 to [1, 1+L] at
                 // ratio 1. It therefore enters and leaves the path completely.
-                sKPaint.PathEffect = SKPathEffect.CreateTrim(timeRatio + chaseLength * (timeRatio - 1f), timeRatio * (1f + chaseLength));
+                paint.PathEffect = SKPathEffect.CreateTrim(timeRatio + chaseLength * (timeRatio - 1f), timeRatio * (1f + chaseLength));
                 break;
             case SketchGroup.ChaseType.Chase_End_to_Start:
                 {
-                    float num10 = 1f + chaseLength;
+                    float windowSpan = 1f + chaseLength;
                     // This mirrors Chase_Start_to_End. The window starts past the end, at [1,
                     // 1+L], and finishes before the start.
-                    sKPaint.PathEffect = SKPathEffect.CreateTrim(1f - timeRatio * num10, num10 * (1f - timeRatio));
+                    paint.PathEffect = SKPathEffect.CreateTrim(1f - timeRatio * windowSpan, windowSpan * (1f - timeRatio));
                     break;
                 }
             case SketchGroup.ChaseType.Chase_Inside_Out:
                 {
-                    float num7 = chaseLength / 2f;
-                    float num8 = 0.5f + num7;
+                    float halfLength = chaseLength / 2f;
+                    float reach = 0.5f + halfLength;
                     // Each half covers a half-length window, clamped at 0.5 so one half never
                     // reaches into the other half.
-                    sKPaint.PathEffect = SKPathEffect.CreateSum(SKPathEffect.CreateTrim(0.5f - timeRatio * num8, Math.Min(0.5f, (1f - timeRatio) * num8)), SKPathEffect.CreateTrim(Math.Max(0.5f, 1f - (1f - timeRatio) * num8), 0.5f + timeRatio * num8));
+                    paint.PathEffect = SKPathEffect.CreateSum(SKPathEffect.CreateTrim(0.5f - timeRatio * reach, Math.Min(0.5f, (1f - timeRatio) * reach)), SKPathEffect.CreateTrim(Math.Max(0.5f, 1f - (1f - timeRatio) * reach), 0.5f + timeRatio * reach));
                     break;
                 }
             case SketchGroup.ChaseType.Chase_Outside_In:
                 {
-                    float num4 = chaseLength / 2f;
-                    float num5 = 0.5f + num4;
-                    sKPaint.PathEffect = SKPathEffect.CreateSum(SKPathEffect.CreateTrim(0.5f - (1f - timeRatio) * num5, Math.Min(0.5f, timeRatio * num5)), SKPathEffect.CreateTrim(Math.Max(0.5f, 1f - timeRatio * num5), 0.5f + (1f - timeRatio) * num5));
+                    float halfLength = chaseLength / 2f;
+                    float reach = 0.5f + halfLength;
+                    paint.PathEffect = SKPathEffect.CreateSum(SKPathEffect.CreateTrim(0.5f - (1f - timeRatio) * reach, Math.Min(0.5f, timeRatio * reach)), SKPathEffect.CreateTrim(Math.Max(0.5f, 1f - timeRatio * reach), 0.5f + (1f - timeRatio) * reach));
                     break;
                 }
         }
@@ -303,71 +303,71 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
             SKPath result = new SKPath();
             // The paint keeps its default fill style, so GetFillPath returns the trimmed geometry
             // itself, not a stroke outline. Every result is a new path that the caller disposes.
-            sKPaint.GetFillPath(path, result);
+            paint.GetFillPath(path, result);
             yield return result;
         }
     }
 
     private static SKShader? CreateLinearGradient(SKPath path, SKColor[] gradientColors, SKShaderTileMode tileMode)
     {
-        using SKPathMeasure sKPathMeasure = new SKPathMeasure(path, false, 1f);
-        SKPoint sKPoint = path.Points[0];
-        SKPoint sKPoint2 = path.LastPoint;
-        if (sKPathMeasure.IsClosed || sKPoint2 == sKPoint)
+        using SKPathMeasure pathMeasure = new SKPathMeasure(path, false, 1f);
+        SKPoint start = path.Points[0];
+        SKPoint end = path.LastPoint;
+        if (pathMeasure.IsClosed || end == start)
         {
             // A closed path ends where it starts, so the point halfway along the outline is used
             // as the gradient end instead.
-            sKPoint2 = sKPathMeasure.GetPosition(sKPathMeasure.Length / 2f);
+            end = pathMeasure.GetPosition(pathMeasure.Length / 2f);
         }
         if (tileMode == SKShaderTileMode.Mirror)
         {
             // In Mirror mode the gradient reaches its last colour at the midpoint and reflects
             // back by the far end.
-            sKPoint2 = new SKPoint((sKPoint.X + sKPoint2.X) / 2f, (sKPoint.Y + sKPoint2.Y) / 2f);
+            end = new SKPoint((start.X + end.X) / 2f, (start.Y + end.Y) / 2f);
         }
-        return SKShader.CreateLinearGradient(sKPoint, sKPoint2, gradientColors, tileMode);
+        return SKShader.CreateLinearGradient(start, end, gradientColors, tileMode);
     }
 
     private static SKShader? CreateRadialGradient(SKPath path, SKColor[] gradientColors, SKShaderTileMode tileMode)
     {
         SKPoint center = MidPt(path.TightBounds);
         // This is a small minimum so the radius is never zero for a degenerate path.
-        float num = 0.0001f;
+        float radius = 0.0001f;
         using (SKPath.RawIterator rawIterator = path.CreateRawIterator())
         {
-            SKPoint[] array = new SKPoint[4];
-            SKPathVerb sKPathVerb;
-            while ((sKPathVerb = rawIterator.Next(array)) != SKPathVerb.Done)
+            SKPoint[] points = new SKPoint[4];
+            SKPathVerb verb;
+            while ((verb = rawIterator.Next(points)) != SKPathVerb.Done)
             {
-                int num2 = -1;
-                switch (sKPathVerb)
+                int lastPointIndex = -1;
+                switch (verb)
                 {
                     case SKPathVerb.Move:
-                        num2 = 0;
+                        lastPointIndex = 0;
                         break;
                     case SKPathVerb.Line:
-                        num2 = 1;
+                        lastPointIndex = 1;
                         break;
                     case SKPathVerb.Quad:
-                        num2 = 2;
+                        lastPointIndex = 2;
                         break;
                     case SKPathVerb.Cubic:
-                        num2 = 3;
+                        lastPointIndex = 3;
                         break;
                 }
-                if (num2 >= 0)
+                if (lastPointIndex >= 0)
                 {
                     // For each verb, the index points at its final point, so the radius reaches
                     // the farthest end point or control point.
-                    num = Math.Max(num, SKPoint.Distance(center, array[num2]));
+                    radius = Math.Max(radius, SKPoint.Distance(center, points[lastPointIndex]));
                 }
             }
         }
         if (tileMode == SKShaderTileMode.Mirror)
         {
-            num /= 2f;
+            radius /= 2f;
         }
-        return SKShader.CreateRadialGradient(center, num, gradientColors, tileMode);
+        return SKShader.CreateRadialGradient(center, radius, gradientColors, tileMode);
     }
 
     private static SKShader? CreateShader(SKPath path, SketchGroup group, double timeRatio)
@@ -379,56 +379,56 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
         {
             return null;
         }
-        SKColor[] array = new SKColor[activeColorCount];
+        SKColor[] colors = new SKColor[activeColorCount];
         for (int i = 0; i < activeColorCount; i++)
         {
-            array[i] = group.Colors.GetColor(i, timeRatio);
+            colors[i] = group.Colors.GetColor(i, timeRatio);
         }
         switch (group.Pattern.Value)
         {
             case SketchGroup.ColorPattern.Radial:
-                return CreateRadialGradient(path, array, SKShaderTileMode.Clamp);
+                return CreateRadialGradient(path, colors, SKShaderTileMode.Clamp);
             case SketchGroup.ColorPattern.Radial_Mirror:
-                return CreateRadialGradient(path, array, SKShaderTileMode.Mirror);
+                return CreateRadialGradient(path, colors, SKShaderTileMode.Mirror);
             case SketchGroup.ColorPattern.Linear:
-                return CreateLinearGradient(path, array, SKShaderTileMode.Clamp);
+                return CreateLinearGradient(path, colors, SKShaderTileMode.Clamp);
             case SketchGroup.ColorPattern.Linear_Mirror:
-                return CreateLinearGradient(path, array, SKShaderTileMode.Mirror);
+                return CreateLinearGradient(path, colors, SKShaderTileMode.Mirror);
             case SketchGroup.ColorPattern.Sweep:
                 {
-                    SKPoint sKPoint = MidPt(path.TightBounds);
-                    SKPoint sKPoint2 = path.Points[0];
-                    if (array.Length > 1 && sKPoint != sKPoint2)
+                    SKPoint center = MidPt(path.TightBounds);
+                    SKPoint firstPoint = path.Points[0];
+                    if (colors.Length > 1 && center != firstPoint)
                     {
                         // Atan2 is given (dx, -dy), so the angle is measured clockwise from
                         // straight up, in degrees within 0..360.
-                        float num = (float)(Math.Atan2(sKPoint2.X - sKPoint.X, sKPoint.Y - sKPoint2.Y) / Math.PI * 180.0);
-                        if (num < 0f)
+                        float angle = (float)(Math.Atan2(firstPoint.X - center.X, center.Y - firstPoint.Y) / Math.PI * 180.0);
+                        if (angle < 0f)
                         {
-                            num += 360f;
+                            angle += 360f;
                         }
-                        SKColor[] array2 = new SKColor[19];
+                        SKColor[] sweepColors = new SKColor[19];
                         // This rotates the 18 blended colours so the sequence starts near the
                         // direction of the path's first point. Each slot spans 20 degrees.
-                        int num2 = Convert.ToInt32(((double)num + 270.0) / 20.0) % 18;
+                        int firstSlot = Convert.ToInt32((angle + 270.0) / 20.0) % 18;
                         for (int j = 0; j < 18; j++)
                         {
                             // The colour list is sampled evenly around the circle. For example,
                             // with 3 colours, j = 6 gives exactly colour 1 and j = 3 gives halfway
                             // between colours 0 and 1.
-                            double num3 = (double)j / 18.0 * (double)array.Length;
-                            int num4 = (int)num3;
-                            double percentage = num3 - (double)num4;
-                            SKColor color = array[num4];
-                            SKColor color2 = array[(num4 + 1) % array.Length];
-                            array2[(num2 + j) % 18] = ColorUtils.Get2ColorBlend(color, color2, percentage);
+                            double position = j / 18.0 * colors.Length;
+                            int index = (int)position;
+                            double percentage = position - index;
+                            SKColor color = colors[index];
+                            SKColor nextColor = colors[(index + 1) % colors.Length];
+                            sweepColors[(firstSlot + j) % 18] = ColorUtils.Get2ColorBlend(color, nextColor, percentage);
                         }
                         // The 19th entry repeats the first so the sweep has no seam where 360
                         // degrees meets 0.
-                        array2[array2.Length - 1] = array2[0];
-                        return SKShader.CreateSweepGradient(sKPoint, array2);
+                        sweepColors[sweepColors.Length - 1] = sweepColors[0];
+                        return SKShader.CreateSweepGradient(center, sweepColors);
                     }
-                    return SKShader.CreateSweepGradient(sKPoint, array);
+                    return SKShader.CreateSweepGradient(center, colors);
                 }
             default:
                 return null;
@@ -464,10 +464,10 @@ internal sealed class EffectSketch : EffectBaseRALLEREX
 
     protected override void ResetStateInner()
     {
-        foreach (SketchGroup item in sketch.Model.Root.Nodes.OfType<SketchGroup>())
+        foreach (SketchGroup group in sketch.Model.Root.Nodes.OfType<SketchGroup>())
         {
             // This clears the accumulated dash offset so playback restarts with dashes at phase 0.
-            item.DashState = 0f;
+            group.DashState = 0f;
         }
     }
 }
