@@ -230,14 +230,14 @@ namespace ZenriVel.Sequence
         
         public void String2Parms(string parmString, int startTick, int endTick)
         {
-            string[] strArray = parmString.Split(':');
+            string[] fields = parmString.Split(':');
             // Anything other than exactly three ':'-separated fields, or an unknown effect name,
             // throws instead of falling back to None.
-            if (strArray.Length == 3 && EffectCollection.Instance.EffectTypes.TryGetValue(strArray[0], out EffectInfo effect))
+            if (fields.Length == 3 && EffectCollection.Instance.EffectTypes.TryGetValue(fields[0], out EffectInfo effect))
             {
                 StartEffect(effect, startTick, endTick);
-                EffectBuffer.String2Palette(strArray[1]);
-                CurrentEffectObj.String2Parms(strArray[2].Split(','));
+                EffectBuffer.String2Palette(fields[1]);
+                CurrentEffectObj.String2Parms(fields[2].Split(','));
             }
             else
             {

@@ -15,7 +15,7 @@ public sealed class EffectsAndBufferMix : IDisposable
     private readonly RandomNumberProvider _randomNumberProvider = new();
     private float _brightness;
     private long _count;
-    private float _fb051;
+    private float _fadeBrightness;
     private readonly EffectsAndBuffer[] _myEffectsAndBuffer;
     private MixBrightnessMode _myMixBrightnessMode;
     private int _myMixBrightnessModeValue;
@@ -35,7 +35,7 @@ public sealed class EffectsAndBufferMix : IDisposable
         _subregion = new SubregionDef();
         _myEffectsAndBuffer = new[] { new EffectsAndBuffer(), new EffectsAndBuffer() };
         _brightness = 1f;
-        _fb051 = 1f;
+        _fadeBrightness = 1f;
         _count = 0;
         PropOrGroup = null;
         SizedSubregion = null;
@@ -151,7 +151,7 @@ public sealed class EffectsAndBufferMix : IDisposable
             _count += BrightnessModeValue;
             // _count / 50 is the sine phase, mapped into 0..1 for the fade mode. It only moves
             // when BrightnessModeValue is non-zero.
-            _fb051 = (float)(Math.Sin(_count / 50.0) / 2.0 + 0.5);
+            _fadeBrightness = (float)(Math.Sin(_count / 50.0) / 2.0 + 0.5);
 
             CurrentTick = actualtick;
 
@@ -263,7 +263,7 @@ public sealed class EffectsAndBufferMix : IDisposable
         {
             // A null mix resets both generators to the none effect. The mix settings are left as
             // they were.
-            if (effectMix == null!)
+            if (effectMix == null)
             {
                 EffectGenerators[0].SetEffectParms(EffectFactory.EffectNone, startTick, endTick);
                 EffectGenerators[1].SetEffectParms(EffectFactory.EffectNone, startTick, endTick);
@@ -305,7 +305,7 @@ public sealed class EffectsAndBufferMix : IDisposable
         }
 
         xmlWriter.WriteStartElement("preview");
-        var audioDeviceType = 1;
+        var networkNumber = 1;
         if (PropOrGroup is PropClass propClass)
         {
             xmlWriter.WriteAttributeString("category", "props");
@@ -313,12 +313,12 @@ public sealed class EffectsAndBufferMix : IDisposable
             xmlWriter.WriteAttributeString("height", SizedSubregion.Height.ToString());
             xmlWriter.WriteStartElement("prop");
             WriteXmlHeader(xmlWriter, propClass);
-            propClass.SetNetworksForDeviceTypeNone(audioDeviceType);
+            propClass.SetNetworksForDeviceTypeNone(networkNumber);
 
             xmlWriter.WriteStartElement("nodes");
             foreach (var node in propClass.NodeList)
             {
-                WriteProp(xmlWriter!, propClass, node, node.BufferPoints);
+                WriteProp(xmlWriter, propClass, node, node.BufferPoints);
             }
 
             xmlWriter.WriteEndElement();
@@ -345,16 +345,16 @@ public sealed class EffectsAndBufferMix : IDisposable
             foreach (var propPlus in propsInGroup)
             {
                 propClass = propPlus.Key!;
-                // The device-type counter is carried from prop to prop, so each prop in a group
-                // gets the value returned by the one before it.
-                audioDeviceType = propClass.SetNetworksForDeviceTypeNone(audioDeviceType);
+                // The network counter is carried from prop to prop, so each prop in a group gets
+                // the value returned by the one before it.
+                networkNumber = propClass.SetNetworksForDeviceTypeNone(networkNumber);
 
                 xmlWriter.WriteStartElement("prop");
                 WriteXmlHeader(xmlWriter, propClass);
                 xmlWriter.WriteStartElement("nodes");
                 foreach (var node in propPlus)
                 {
-                    WriteProp(xmlWriter!, propClass, node.PropNode, node.BufferPoints);
+                    WriteProp(xmlWriter, propClass, node.PropNode, node.BufferPoints);
                 }
 
                 xmlWriter.WriteEndElement();
@@ -760,7 +760,7 @@ public sealed class EffectsAndBufferMix : IDisposable
             }
             case MixBrightnessMode.fade_in_and_out:
             {
-                mixedColor = new PreMultColor(mixedColor, _fb051);
+                mixedColor = new PreMultColor(mixedColor, _fadeBrightness);
                 break;
             }
         }
@@ -803,12 +803,12 @@ public sealed class EffectsAndBufferMix : IDisposable
         foreach (var generator in EffectGenerators)
         {
             var expectedTicks = generator.EffectBuffer.ExpectedTicks;
-            var p2Str = generator.EffectBuffer.Palette2String();
+            var paletteString = generator.EffectBuffer.Palette2String();
             generator.SetBuffer(new EffectBufferClass(width, height)
             {
                 ExpectedTicks = expectedTicks
             });
-            generator.EffectBuffer.String2Palette(p2Str);
+            generator.EffectBuffer.String2Palette(paletteString);
             generator.Restart();
         }
 

@@ -81,31 +81,31 @@ namespace ZenriVel.Sequence
 
             // With 3 colours, non-circular, n = 0.75 gives 1.5, which is a half-way blend of
             // colours 1 and 2.
-            double num4 = circular ? n * numColors : n * (numColors - 1);
-            int index1 = (int)num4;
+            double position = circular ? n * numColors : n * (numColors - 1);
+            int index1 = (int)position;
             SKColor color1 = GetColor(index1);
             SKColor color2 = GetColor((index1 + 1) % numColors);
-            double num5 = num4 - index1;
-            return ColorUtils.Get2ColorBlend(color1, color2, num5);
+            double fraction = position - index1;
+            return ColorUtils.Get2ColorBlend(color1, color2, fraction);
         }
 
-        public double RandomRange(double num1, double num2)
+        public double RandomRange(double bound1, double bound2)
         {
-            double num3, num4;
+            double min, max;
             // Either argument order works, because the bounds are sorted first. The result lies in
-            // [low, high).
-            if (num1 < (double)num2)
+            // [min, max).
+            if (bound1 < bound2)
             {
-                num3 = num1;
-                num4 = num2;
+                min = bound1;
+                max = bound2;
             }
             else
             {
-                num3 = num2;
-                num4 = num1;
+                min = bound2;
+                max = bound1;
             }
 
-            return ThreadSafeRandom.NextDouble() * (num4 - num3) + num3;
+            return ThreadSafeRandom.NextDouble() * (max - min) + min;
         }
 
         public HSVValue GetRandomHue() => new HSVValue() { Hue = (float)ThreadSafeRandom.NextDouble(), Saturation = 1.0f, Value = 1.0f };

@@ -67,9 +67,9 @@ namespace ZenriVel.Sequence
 
         public void ApplyMetaballColorMap(IRenderParms renderParms, bool blend, int alphaCutoff)
         {
-            // Splits the 0–255 alpha range into one band per palette colour. With 4 colours, num
-            // is 64, so alpha 130 picks colour 2.
-            int num = 255 / renderParms.ColorCount + 1;
+            // Splits the 0–255 alpha range into one band per palette colour. With 4 colours,
+            // bandSize is 64, so alpha 130 picks colour 2.
+            int bandSize = 255 / renderParms.ColorCount + 1;
             for (int x = 0; x < Bitmap.Width; x++)
             {
                 for (int y = 0; y < Bitmap.Height; y++)
@@ -77,11 +77,11 @@ namespace ZenriVel.Sequence
                     var color = Bitmap.GetPixel(x, y);
                     if (color.Alpha > 0)
                     {
-                        var color2 = blend ? renderParms.GetMultiColorBlend(color.Alpha / 255.0d, false) : renderParms.GetColor(color.Alpha / num);
+                        var mappedColor = blend ? renderParms.GetMultiColorBlend(color.Alpha / 255.0d, false) : renderParms.GetColor(color.Alpha / bandSize);
                         // Alpha below the cutoff is kept for soft edges. Anything at or above it
                         // becomes fully opaque.
-                        var num3 = color.Alpha < alphaCutoff ? color.Alpha : (byte)255;
-                        Bitmap.SetPixel(x, y, color2.WithAlpha(num3));
+                        var alpha = color.Alpha < alphaCutoff ? color.Alpha : (byte)255;
+                        Bitmap.SetPixel(x, y, mappedColor.WithAlpha(alpha));
                     }
                 }
             }

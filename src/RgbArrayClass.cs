@@ -62,49 +62,49 @@ namespace ZenriVel.Sequence
         /// </summary>
         public void SetHue(int x, int y, double newHue)
         {
-            double num = newHue * 6.0;
-            int num2 = (int)num;
-            byte b = (byte)((num - num2) * 256.0);
-            byte b2 = (byte)(255 - b);
+            double sectorPosition = newHue * 6.0;
+            int sector = (int)sectorPosition;
+            byte rising = (byte)((sectorPosition - sector) * 256.0);
+            byte falling = (byte)(255 - rising);
             byte r;
             byte g;
-            byte b3;
-            switch (num2 % 6)
+            byte b;
+            switch (sector % 6)
             {
                 case 0:
                     r = byte.MaxValue;
-                    g = b;
-                    b3 = 0;
+                    g = rising;
+                    b = 0;
                     break;
                 case 1:
-                    r = b2;
+                    r = falling;
                     g = byte.MaxValue;
-                    b3 = 0;
+                    b = 0;
                     break;
                 case 2:
                     r = 0;
                     g = byte.MaxValue;
-                    b3 = b;
+                    b = rising;
                     break;
                 case 3:
                     r = 0;
-                    g = b2;
-                    b3 = byte.MaxValue;
+                    g = falling;
+                    b = byte.MaxValue;
                     break;
                 case 4:
-                    r = b;
+                    r = rising;
                     g = 0;
-                    b3 = byte.MaxValue;
+                    b = byte.MaxValue;
                     break;
                 default:
                     r = byte.MaxValue;
                     g = 0;
-                    b3 = b2;
+                    b = falling;
                     break;
             }
 
             // SetRGB does no bounds check, unlike RenderRgbArray.SetColor.
-            SetRGB(x, y, r, g, b3);
+            SetRGB(x, y, r, g, b);
         }
 
         public void SetRGB(int x, int y, byte newR, byte newG, byte newB)
@@ -114,8 +114,8 @@ namespace ZenriVel.Sequence
         {
             // There is no range check here. Coordinates outside the array throw
             // IndexOutOfRangeException.
-            int argbPos1 = (Height - y - 1) * Width + x;
-            rgbValues[argbPos1] = argb;
+            int argbPos = (Height - y - 1) * Width + x;
+            rgbValues[argbPos] = argb;
         }
     }
 }

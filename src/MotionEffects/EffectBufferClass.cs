@@ -140,7 +140,7 @@ namespace ZenriVel.Sequence.MotionEffects
             // zero.
             int numBlendColors = Math.Max(2, ColorCount);
             // For example, span 0.5 with 3 colours gives stops 0.25 apart.
-            float inc = (float)spanSize / (numBlendColors - 1);
+            float inc = spanSize / (numBlendColors - 1);
             for (int i = 0; i < numBlendColors; i++)
             {
                 positions.Add(startPosition);
@@ -374,22 +374,22 @@ namespace ZenriVel.Sequence.MotionEffects
             LoadBitmapOffset(b, (Width - b.Width) / 2, (Height - b.Height) / 2);
         }
 
-        public double RandomRange(double num1, double num2)
+        public double RandomRange(double bound1, double bound2)
         {
             double max, min;
             // Arguments may come in either order; the result is always between the smaller and the
             // larger.
-            if (num1 < num2)
+            if (bound1 < bound2)
             {
-                min = num1;
-                max = num2;
+                min = bound1;
+                max = bound2;
             }
             else
             {
-                min = num2;
-                max = num1;
+                min = bound2;
+                max = bound1;
             }
-            return (double)(ThreadSafeRandom.NextDouble() * (max - min) + min);
+            return ThreadSafeRandom.NextDouble() * (max - min) + min;
         }
 
         public HSVValue GetRandomHue()
