@@ -26,10 +26,10 @@ namespace ZenriVel.Sequence
         public IEnumerable<TreeState> Children { get { return children; } }
         public TreeState AddChild(string newId, GridItemCategory category, bool isExpanded)
         {
-            TreeState found = new TreeState(newId, category, isExpanded);
+            TreeState child = new TreeState(newId, category, isExpanded);
             // Duplicate ids are not checked. Lookups by id return only the first match.
-            children.Add(found);
-            return found;
+            children.Add(child);
+            return child;
         }
         public void AddChild(TreeState newchild)
         {
@@ -99,8 +99,7 @@ namespace ZenriVel.Sequence
             c.children = new List<TreeState>();
             foreach (TreeState child in children)
             {
-                TreeState node = child.Clone();
-                c.children.Add(node);
+                c.children.Add(child.Clone());
             }
 
             return c;

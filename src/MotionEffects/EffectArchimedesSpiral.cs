@@ -37,8 +37,8 @@ sealed class EffectArchimedesSpiral : EffectBaseRALLEREX
 
         RenderSkia.CheckSize(renderParms, ref buffer!);
 
-        var by = armWidth.GetValue(renderParms.Time);
-        var p = ((float)by) / (float)armWidth.Maximum;
+        var armWidthValue = armWidth.GetValue(renderParms.Time);
+        var armWidthRatio = (float)armWidthValue / armWidth.Maximum;
 
         var repeats = paletteRepeat.GetValue(renderParms.Time);
         var paletteCount = renderParms.ColorCount * repeats;
@@ -48,7 +48,7 @@ sealed class EffectArchimedesSpiral : EffectBaseRALLEREX
         spiralPoints = new List<List<SKPoint>>();
         // The arm width is a fraction of the shorter side. Example: a 200x100 buffer with width 10
         // of 100 gives 100*0.1 = 10 pixels of radius per radian.
-        var spiralThickness = (float)(Math.Min(w, h) * p);
+        var spiralThickness = Math.Min(w, h) * armWidthRatio;
 
         // Largest angle so the outer arm passes the canvas diagonal. It is scaled by Arm Length
         // percent, and angleState is added so the tips keep pace with the rotation.
@@ -61,10 +61,10 @@ sealed class EffectArchimedesSpiral : EffectBaseRALLEREX
         var tb = topBottom.GetValue(renderParms.Time);
         // Maps -50..50 to a pixel offset over 101 steps. With w=100, 0 gives 100*50/101 = 49,
         // which is about the centre.
-        var point1 = w * (lr + 50) / (50 * 2 + 1);
-        var point2 = h * (tb + 50) / (50 * 2 + 1);
+        var centerX = w * (lr + 50) / (50 * 2 + 1);
+        var centerY = h * (tb + 50) / (50 * 2 + 1);
 
-        c.Translate(point1, point2);
+        c.Translate(centerX, centerY);
 
         //render arms
         var angleOffset1 = angleState;
@@ -107,15 +107,15 @@ sealed class EffectArchimedesSpiral : EffectBaseRALLEREX
         {
             for (var i = 0; i < spiralPoints.Count; i++)
             {
-                var points2 = spiralPoints[i];
-                if (points2.Count > 1)
+                var edgePoints = spiralPoints[i];
+                if (edgePoints.Count > 1)
                 {
                     using var pnt = new SKPaint();
                     pnt.Color = SKColors.White;
                     pnt.Style = SKPaintStyle.Stroke;
                     pnt.IsAntialias = true;
                     using var path = new SKPath();
-                    path.AddPoly(points2.ToArray(), false);
+                    path.AddPoly(edgePoints.ToArray(), false);
                     c.DrawPath(path, pnt);
                 }
             }

@@ -205,23 +205,23 @@ sealed class EffectAudio : EffectBaseRALLEREX
             case Baseline.middle:
                 // Middle mirrors half the rows around the centre line, so only height/2 bins are
                 // requested. With an odd height the last row stays undrawn.
-                var rowSelector = height / 2;
-                spectrum = renderParms.Time.AudioData?.GetAudioSpectrumLog(renderParms.Time.SequenceTime, rowSelector, start, end, usePitch, cancellationToken);
-                if (spectrum != null && spectrum.Length == rowSelector)
+                var halfHeight = height / 2;
+                spectrum = renderParms.Time.AudioData?.GetAudioSpectrumLog(renderParms.Time.SequenceTime, halfHeight, start, end, usePitch, cancellationToken);
+                if (spectrum != null && spectrum.Length == halfHeight)
                 {
-                    for (var rw = 0; rw < rowSelector; rw++)
+                    for (var rw = 0; rw < halfHeight; rw++)
                     {
-                        var rwRatio = (double)rw / rowSelector;
+                        var rwRatio = (double)rw / halfHeight;
                         var rwRatio100 = fVert ? rwRatio : 1 - rwRatio;
 
-                        var row = fVert ? rw : rowSelector - 1 - rw;
+                        var row = fVert ? rw : halfHeight - 1 - rw;
                         // Flipping reverses which bin lands nearest the centre. The color ratio is
                         // flipped too so color stays tied to position.
                         var ff = Math.Min(1.0, spectrum[row] * scaleFactor);
                         pnt.Color = renderParms.GetMultiColorBlend(rwRatio100, false).AdjustAlpha(ff);
 
-                        var top = rowSelector - 1 - rw;
-                        var bottom = rowSelector + rw;
+                        var top = halfHeight - 1 - rw;
+                        var bottom = halfHeight + rw;
                         c.DrawLine(0, top, renderParms.Width, top, pnt);
                         c.DrawLine(0, bottom, renderParms.Width, bottom, pnt);
                     }
@@ -245,21 +245,21 @@ sealed class EffectAudio : EffectBaseRALLEREX
                 }
                 break;
             case Baseline.center:
-                var colSelector = width / 2;
-                spectrum = renderParms.Time.AudioData?.GetAudioSpectrumLog(renderParms.Time.SequenceTime, colSelector, start, end, usePitch, cancellationToken);
-                if (spectrum != null && spectrum.Length == colSelector)
+                var halfWidth = width / 2;
+                spectrum = renderParms.Time.AudioData?.GetAudioSpectrumLog(renderParms.Time.SequenceTime, halfWidth, start, end, usePitch, cancellationToken);
+                if (spectrum != null && spectrum.Length == halfWidth)
                 {
-                    for (var col = 0; col < colSelector; col++)
+                    for (var col = 0; col < halfWidth; col++)
                     {
-                        var colRatio = (double)col / colSelector;
+                        var colRatio = (double)col / halfWidth;
                         var colRatio100 = fHoriz ? 1 - colRatio : colRatio;
 
-                        var col2 = fHoriz ? colSelector - 1 - col : col;
+                        var col2 = fHoriz ? halfWidth - 1 - col : col;
                         var ff = Math.Min(1.0, spectrum[col2] * scaleFactor);
                         pnt.Color = renderParms.GetMultiColorBlend(colRatio100, false).AdjustAlpha(ff);
 
-                        var left = colSelector - 1 - col;
-                        var right = colSelector + col;
+                        var left = halfWidth - 1 - col;
+                        var right = halfWidth + col;
                         c.DrawLine(left, 0, left, renderParms.Height, pnt);
                         c.DrawLine(right, 0, right, renderParms.Height, pnt);
                     }
@@ -275,7 +275,7 @@ sealed class EffectAudio : EffectBaseRALLEREX
         int h = renderParms.Height;
         int w = renderParms.Width;
         var bl = baseline.Value;
-        var col = colorDirection.Value == ColorDirection.vertically;
+        var colorVertically = colorDirection.Value == ColorDirection.vertically;
         var fVert = flipVertical.Value;
         var fHoriz = flipHorizontal.Value;
 
@@ -323,7 +323,7 @@ sealed class EffectAudio : EffectBaseRALLEREX
                         var scaleFactor = 1.0 - (double)i / w;
                         for (l = lowVal; l <= highVal; l++)
                         {
-                            var c = col ? (double)l / h : (double)i / w;
+                            var c = colorVertically ? (double)l / h : (double)i / w;
                             var clr = renderParms.GetMultiColorBlend(c, false).AdjustAlpha(scaleFactor);
                             var x = fHoriz ? w - 1 - i : i;
                             var y = fVert ? l : h - 1 - l;
@@ -344,7 +344,7 @@ sealed class EffectAudio : EffectBaseRALLEREX
                 while (waveList.Count > w)
                     waveList.RemoveLast();
 
-                if ((col && (halfway > 0)) || (!col && (w > 0)))
+                if ((colorVertically && (halfway > 0)) || (!colorVertically && (w > 0)))
                 {
                     i = 0;
                     previousValue = currentValue;
@@ -356,7 +356,7 @@ sealed class EffectAudio : EffectBaseRALLEREX
                         var scaleFactor = 1.0 - (double)i / w;
                         for (l = lowVal; l <= highVal; l++)
                         {
-                            var c = col ? (double)l / halfway : (double)i / w;
+                            var c = colorVertically ? (double)l / halfway : (double)i / w;
                             var clr = renderParms.GetMultiColorBlend(c, false).AdjustAlpha(scaleFactor);
                             var x = fHoriz ? w - 1 - i : i;
                             // Amplitude 0 writes the centre row twice. The upper and lower halves
@@ -390,7 +390,7 @@ sealed class EffectAudio : EffectBaseRALLEREX
                         var scaleFactor = 1.0 - (double)l / h;
                         for (i = lowVal; i <= highVal; i++)
                         {
-                            var c = col ? (double)l / h : (double)i / w;
+                            var c = colorVertically ? (double)l / h : (double)i / w;
                             var clr = renderParms.GetMultiColorBlend(c, false).AdjustAlpha(scaleFactor);
                             var x = fHoriz ? w - 1 - i : i;
                             var y = fVert ? l : h - 1 - l;
@@ -403,15 +403,15 @@ sealed class EffectAudio : EffectBaseRALLEREX
                 }
                 break;
             case Baseline.center:
-                var widthSelector = w / 2;
-                // Clamping to widthSelector-1 keeps widthSelector+i inside the buffer for even
+                var halfWidth = w / 2;
+                // Clamping to halfWidth-1 keeps halfWidth+i inside the buffer for even
                 // widths.
-                currentValue = Math.Clamp(Convert.ToInt32(powerVal * widthSelector), 0, Math.Max(widthSelector - 1, 0));
+                currentValue = Math.Clamp(Convert.ToInt32(powerVal * halfWidth), 0, Math.Max(halfWidth - 1, 0));
                 waveList.AddFirst(currentValue);
                 while (waveList.Count > h)
                     waveList.RemoveLast();
 
-                if (col && (h > 0) || (!col && (widthSelector > 0)))
+                if (colorVertically && (h > 0) || (!colorVertically && (halfWidth > 0)))
                 {
                     l = 0;
                     previousValue = currentValue;
@@ -423,11 +423,11 @@ sealed class EffectAudio : EffectBaseRALLEREX
                         var scaleFactor = 1.0 - (double)l / h;
                         for (i = lowVal; i <= highVal; i++)
                         {
-                            var c = col ? (double)l / h : (double)i / widthSelector;
+                            var c = colorVertically ? (double)l / h : (double)i / halfWidth;
                             var clr = renderParms.GetMultiColorBlend(c, false).AdjustAlpha(scaleFactor);
                             var y = fVert ? l : h - 1 - l;
-                            buffer.SetColor(widthSelector - i, y, clr);
-                            buffer.SetColor(widthSelector + i, y, clr);
+                            buffer.SetColor(halfWidth - i, y, clr);
+                            buffer.SetColor(halfWidth + i, y, clr);
                         }
 
                         previousValue = cur;
@@ -565,7 +565,7 @@ sealed class EffectAudio : EffectBaseRALLEREX
         var start = freqRange.StartValue;
         var end = freqRange.EndValue;
 
-        var col = colorDirection.Value == ColorDirection.vertically;
+        var colorVertically = colorDirection.Value == ColorDirection.vertically;
         var bl = baseline.Value;
         var fVert = flipVertical.Value;
         var fHoriz = flipHorizontal.Value;
@@ -589,7 +589,7 @@ sealed class EffectAudio : EffectBaseRALLEREX
                         var pixelCount = Math.Min(height - 1, Convert.ToInt32(spectrum[x] * factor));
                         for (var y = 0; y <= pixelCount; y++)
                         {
-                            var c = col ? (double)y / height : (double)x / width;
+                            var c = colorVertically ? (double)y / height : (double)x / width;
                             var clr = renderParms.GetMultiColorBlend(c, false);
                             var x2 = fHoriz ? width - 1 - x : x;
                             var y2 = fVert ? y : height - 1 - y;
@@ -612,7 +612,7 @@ sealed class EffectAudio : EffectBaseRALLEREX
                         var pixelCount = Math.Min(halfway - 1, Convert.ToInt32(spectrum[x] * factor));
                         for (var y = 0; y <= pixelCount; y++)
                         {
-                            var c = col ? (double)y / halfway : (double)x / width;
+                            var c = colorVertically ? (double)y / halfway : (double)x / width;
                             var clr = renderParms.GetMultiColorBlend(c, false);
                             var x2 = fHoriz ? width - 1 - x : x;
                             buffer.SetColor(x2, halfway + y, clr);
@@ -633,7 +633,7 @@ sealed class EffectAudio : EffectBaseRALLEREX
                         var pixelCount = Math.Min(width - 1, Convert.ToInt32(spectrum[y] * factor));
                         for (var x = 0; x <= pixelCount; x++)
                         {
-                            var c = col ? (double)y / height : (double)x / width;
+                            var c = colorVertically ? (double)y / height : (double)x / width;
                             var clr = renderParms.GetMultiColorBlend(c, false);
                             var x2 = fHoriz ? width - 1 - x : x;
                             var y2 = fVert ? y : height - 1 - y;
@@ -654,7 +654,7 @@ sealed class EffectAudio : EffectBaseRALLEREX
                         var pixelCount = Math.Min(halfway - 1, Convert.ToInt32(spectrum[y] * factor));
                         for (var x = 0; x <= pixelCount; x++)
                         {
-                            var c = col ? (double)y / height : (double)x / halfway;
+                            var c = colorVertically ? (double)y / height : (double)x / halfway;
                             var clr = renderParms.GetMultiColorBlend(c, false);
                             var y2 = fVert ? y : height - 1 - y;
                             buffer.SetColor(halfway + x, y2, clr);

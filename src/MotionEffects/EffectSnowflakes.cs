@@ -264,8 +264,8 @@ namespace ZenriVel.Sequence.MotionEffects
         private class SnowflakeClass
         {
             private readonly double deltaAngle;
-            private double dx;
-            private double dy;
+            private double positionX;
+            private double positionY;
 
             public SnowflakeClass(int newX, int newY, int newType, int flakeSetting, int sign)
             {
@@ -282,14 +282,14 @@ namespace ZenriVel.Sequence.MotionEffects
             /// <summary>
             /// Convert.ToInt32 rounds half to even, so 2.5 gives 2 and 3.5 gives 4.
             /// </summary>
-            public int X => System.Convert.ToInt32(dx);
+            public int X => System.Convert.ToInt32(positionX);
 
-            public int Y => System.Convert.ToInt32(dy);
+            public int Y => System.Convert.ToInt32(positionY);
 
             public void SetPosition(int newX, int newY)
             {
-                dx = newX;
-                dy = newY;
+                positionX = newX;
+                positionY = newY;
             }
 
             public void UpdatePosition(double speed, double angle, int bufferWi)
@@ -297,13 +297,13 @@ namespace ZenriVel.Sequence.MotionEffects
                 // The per-flake swing shrinks as speed rises and is gone at speed 50; at speed 0
                 // it is the full ±0.2 radians.
                 double adjAngle = angle + deltaAngle * (50.0 - speed) / 50.0;
-                dx += speed / 20.0 * 2.0 * System.Math.Sin(adjAngle);
+                positionX += speed / 20.0 * 2.0 * System.Math.Sin(adjAngle);
                 // Cos + 1 keeps vertical motion downward for any slant, and Y decreases as a flake
                 // falls since row 0 is the bottom where piles are drawn.
-                dy -= speed / 20.0 * (System.Math.Cos(adjAngle) + 1.0);
+                positionY -= speed / 20.0 * (System.Math.Cos(adjAngle) + 1.0);
                 // check for wraparound; a position that would round to column bufferWi wraps to 0
-                while (dx < 0.0) dx += bufferWi;
-                while (dx >= bufferWi - 0.5) dx -= bufferWi;
+                while (positionX < 0.0) positionX += bufferWi;
+                while (positionX >= bufferWi - 0.5) positionX -= bufferWi;
             }
         }
     }

@@ -215,13 +215,12 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
             pixelList[pixelIndex].State += 1;
             if (state >= 1)
             {
-                int yGrid;
-                // Math.DivRem returns the quotient in xGrid and the remainder in yGrid. These are
-                // passed to SetColor as (remainder, quotient).
-                int xGrid = Math.DivRem(pixelIndex, renderParms.Width, out yGrid);
+                int xGrid;
+                // Math.DivRem returns the row as the quotient and the column as the remainder.
+                int yGrid = Math.DivRem(pixelIndex, renderParms.Width, out xGrid);
 
                 var color = renderParms.GetTransparentColor(pixelList[pixelIndex].ColorIndex, currentMaxIntensity / 255.0);
-                buffer!.SetColor(yGrid, xGrid, color);
+                buffer!.SetColor(xGrid, yGrid, color);
                 // Once a pixel has been on for half the timing interval, it goes off for a random
                 // number of ticks.
                 if (state >= timingHalfInterval)
@@ -266,8 +265,8 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
                 continue;
             }
 
-            int yRow;
-            int xColumn = Math.DivRem(pixelIndex, renderParms.Width, out yRow);
+            int xColumn;
+            int yRow = Math.DivRem(pixelIndex, renderParms.Width, out xColumn);
 
             var color = renderParms.GetColor(pixelList[pixelIndex].ColorIndex);
 
@@ -278,16 +277,16 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
             {
                 case 2:
                 case 6:
-                    buffer!.SetColor(yRow, xColumn, ColorUtils.AdjustAlpha(color, lowMaxIntensity));
+                    buffer!.SetColor(xColumn, yRow, ColorUtils.AdjustAlpha(color, lowMaxIntensity));
                     continue;
 
                 case 3:
                 case 5:
-                    buffer!.SetColor(yRow, xColumn, ColorUtils.AdjustAlpha(color, mediumMaxIntensity));
+                    buffer!.SetColor(xColumn, yRow, ColorUtils.AdjustAlpha(color, mediumMaxIntensity));
                     continue;
 
                 case 4:
-                    buffer!.SetColor(yRow, xColumn, ColorUtils.AdjustAlpha(color, intenseMaxIntensity));
+                    buffer!.SetColor(xColumn, yRow, ColorUtils.AdjustAlpha(color, intenseMaxIntensity));
                     continue;
             }
         }
@@ -301,13 +300,13 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
         // the renders can be called at different time interval
         // so we must convert back to ms and divide by number of
         // ms per timer tick
-        int timingHalfInterval = timingInterval / EffectConstants.TimerMilliseconds;
+        int timingIntervalTicks = timingInterval / EffectConstants.TimerMilliseconds;
 
         // The initial setup must use the correct set of parameters,
         // so setting up at the start is the only way to get reliable results
         if (layout.Value == TwinkleLayout.interval)
         {
-            int randomOffTicks = Math.Max(intervalLayoutOffTicks, timingHalfInterval);
+            int randomOffTicks = Math.Max(intervalLayoutOffTicks, timingIntervalTicks);
             while (pixelList.Count < numPixels)
             {
                 pixelList.Add(new TwinklePixel(-renderParms.ThreadSafeRandom.Next(randomOffTicks), renderParms.ThreadSafeRandom.Next(renderParms.ColorCount)));
@@ -319,7 +318,7 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
             {
                 // Random layout staggers start delays over three intervals so pulses do not begin
                 // in sync.
-                int randomState = -renderParms.ThreadSafeRandom.Next(timingHalfInterval * 3);
+                int randomState = -renderParms.ThreadSafeRandom.Next(timingIntervalTicks * 3);
                 int randomColor = renderParms.ThreadSafeRandom.Next(renderParms.ColorCount);
                 pixelList.Add(new TwinklePixel(randomState, randomColor));
             }
@@ -349,17 +348,17 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
 
             if (state >= 1)
             {
-                if (state <= timingHalfInterval)
+                if (state <= timingIntervalTicks)
                 {
-                    int yGrid;
-                    int xGrid = Math.DivRem(pixelIndex, renderParms.Width, out yGrid);
+                    int xGrid;
+                    int yGrid = Math.DivRem(pixelIndex, renderParms.Width, out xGrid);
                     // Pulse jumps straight to max intensity and then decays linearly to min over
                     // the interval.
-                    double stepPercentOfTotal = Math.Max(0, (double)(timingHalfInterval - state) / timingHalfInterval);
+                    double stepPercentOfTotal = Math.Max(0, (double)(timingIntervalTicks - state) / timingIntervalTicks);
                     byte intensity = (byte)Convert.ToInt32(currentMinIntensity + (stepPercentOfTotal * intensityRange));
 
                     var color = renderParms.GetTransparentColor(pixelList[pixelIndex].ColorIndex, intensity / 255.0);
-                    buffer!.SetColor(yGrid, xGrid, color);
+                    buffer!.SetColor(xGrid, yGrid, color);
                 }
                 else if (layout.Value == TwinkleLayout.interval)
                 {
@@ -369,7 +368,7 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
                 {
                     // After a pulse the pixel waits one full interval, scaled by the density
                     // chance above.
-                    pixelList[pixelIndex].State = -timingHalfInterval;
+                    pixelList[pixelIndex].State = -timingIntervalTicks;
                 }
             }
         }
@@ -407,13 +406,13 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
             }
             currentRowCounter -= 100;
 
-            int yGrid;
-            int xGrid = Math.DivRem(pixelIndex, renderParms.Width, out yGrid);
+            int xGrid;
+            int yGrid = Math.DivRem(pixelIndex, renderParms.Width, out xGrid);
 
             if (pixelList[pixelIndex].State < currentDensity)
             {
                 var color = renderParms.GetColor(pixelList[pixelIndex].ColorIndex);
-                buffer!.SetColor(yGrid, xGrid, ColorUtils.AdjustAlpha(color, alphAdjust));
+                buffer!.SetColor(xGrid, yGrid, ColorUtils.AdjustAlpha(color, alphAdjust));
             }
         }
     }
@@ -426,13 +425,13 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
         // the renders can be called at different time interval
         // so we must convert back to ms and divide by number of
         // ms per timer tick
-        int timingInterval_Timer = timingInterval / EffectConstants.TimerMilliseconds;
-        int timingHalfInterval = timingInterval_Timer / 2;
+        int timingIntervalTicks = timingInterval / EffectConstants.TimerMilliseconds;
+        int timingHalfInterval = timingIntervalTicks / 2;
 
         // initial setup must match the correct layout
         if (layout.Value == TwinkleLayout.interval)
         {
-            int randomOffTicks = Math.Max(intervalLayoutOffTicks, timingInterval_Timer);
+            int randomOffTicks = Math.Max(intervalLayoutOffTicks, timingIntervalTicks);
             while (pixelList.Count < numPixels)
             {
                 pixelList.Add(new TwinklePixel(-renderParms.ThreadSafeRandom.Next(randomOffTicks), renderParms.ThreadSafeRandom.Next(renderParms.ColorCount)));
@@ -444,7 +443,7 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
             {
                 // Random start delays are spread across three full intervals so twinkles are
                 // staggered at startup.
-                int randomState = -renderParms.ThreadSafeRandom.Next(timingInterval_Timer * 3);
+                int randomState = -renderParms.ThreadSafeRandom.Next(timingIntervalTicks * 3);
                 int randomColor = renderParms.ThreadSafeRandom.Next(renderParms.ColorCount);
                 pixelList.Add(new TwinklePixel(randomState, randomColor));
             }
@@ -472,8 +471,8 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
 
             if (state >= 1)
             {
-                int yGrid;
-                int xGrid = Math.DivRem(pixelIndex, renderParms.Width, out yGrid);
+                int xGrid;
+                int yGrid = Math.DivRem(pixelIndex, renderParms.Width, out xGrid);
 
                 // First half of the interval fades in from min to max, and the second half fades
                 // back down. For example, with 20 ticks, state 5 gives min plus 50% of the range.
@@ -482,15 +481,15 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
                     double stepPercentOfTotal = (double)state / timingHalfInterval;
                     byte intensity = (byte)Convert.ToInt32(currentMinIntensity + (stepPercentOfTotal * intensityRange));
                     var color = renderParms.GetTransparentColor(pixelList[pixelIndex].ColorIndex, intensity / 255.0);
-                    buffer!.SetColor(yGrid, xGrid, color);
+                    buffer!.SetColor(xGrid, yGrid, color);
                 }
-                else if (state <= timingInterval_Timer)
+                else if (state <= timingIntervalTicks)
                 {
-                    double stepPercentOfTotal = Math.Max(0, (double)(timingInterval_Timer - state) / timingHalfInterval);
+                    double stepPercentOfTotal = Math.Max(0, (double)(timingIntervalTicks - state) / timingHalfInterval);
                     byte intensity = (byte)Convert.ToInt32(currentMinIntensity + (stepPercentOfTotal * intensityRange));
 
                     var color = renderParms.GetTransparentColor(pixelList[pixelIndex].ColorIndex, intensity / 255.0);
-                    buffer!.SetColor(yGrid, xGrid, color);
+                    buffer!.SetColor(xGrid, yGrid, color);
                 }
                 else if (layout.Value == TwinkleLayout.interval)
                 {
@@ -500,7 +499,7 @@ internal sealed class EffectTwinkle : EffectBaseRALLEREX
                 {
                     // A negative state sets the off time, which is stretched by the per-tick
                     // density chance.
-                    pixelList[pixelIndex].State = -timingInterval_Timer;
+                    pixelList[pixelIndex].State = -timingIntervalTicks;
                 }
             }
         }

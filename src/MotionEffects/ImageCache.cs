@@ -60,8 +60,8 @@ public class ImageCache
 
 	public void Clear(string filepath)
 	{
-		if (_imageCache.TryRemove(filepath, out var cei))
-			cei.Dispose();
+		if (_imageCache.TryRemove(filepath, out var entry))
+			entry.Dispose();
 	}
 
 	/// <summary>
@@ -80,10 +80,10 @@ public class ImageCache
 				removable.Add(entry.Key);
 		}
 
-		foreach (var entry in removable)
+		foreach (var key in removable)
 		{
-			_imageCache.Remove(entry, out var id);
-			id?.Dispose();
+			_imageCache.Remove(key, out var removed);
+			removed?.Dispose();
 		}
 	}
 

@@ -8,17 +8,17 @@ namespace ZenriVel.Sequence.MotionEffects;
 public sealed class ImageInfo: IDisposable {
 
 	private readonly List<ImageWithDelay> images;
-	private readonly IReadOnlyList<ImageWithDelay> images2;
+	private readonly IReadOnlyList<ImageWithDelay> readOnlyImages;
 	private readonly byte[] bytes;
 
 
 	private ImageInfo(byte[] bytes) {
 		images= new List<ImageWithDelay>(1);
-		images2= images.AsReadOnly();
+		readOnlyImages= images.AsReadOnly();
 		this.bytes= bytes;
 	}
 
-	public IReadOnlyList<ImageWithDelay> ImageList => images2;
+	public IReadOnlyList<ImageWithDelay> ImageList => readOnlyImages;
 	/// <summary>
 	/// Total frame count for .gif, otherwise 1.
 	/// </summary>
@@ -65,24 +65,24 @@ public sealed class ImageInfo: IDisposable {
 			}
 
 		//not an animation
-		var origInfo = SKBitmap.Decode(bytes);
-		var max = Math.Max(origInfo.Width, origInfo.Height);
+		var original = SKBitmap.Decode(bytes);
+		var max = Math.Max(original.Width, original.Height);
 		// Images whose longer side is at most maxPixelDimension are kept as decoded, and RawBytes
 		// stays the input bytes.
 		if (max<= maxPixelDimension) {
 			//just return the image not scaled
-			return new ImageInfo(bytes) { images = { new ImageWithDelay(origInfo, TimeSpan.MaxValue) } };
+			return new ImageInfo(bytes) { images = { new ImageWithDelay(original, TimeSpan.MaxValue) } };
 			}
 		// Scaling keeps the aspect ratio, so the longer side lands on maxPixelDimension; a
 		// 4096x3072 image at 2048 gives factor 0.5 and 2048x1536.
 		var scaleFactor = (double)maxPixelDimension / max;
 
-		var newInfo = origInfo.Info;
-		newInfo.Width = Convert.ToInt32(scaleFactor * origInfo.Width);
-		newInfo.Height = Convert.ToInt32(scaleFactor * origInfo.Height);
+		var newInfo = original.Info;
+		newInfo.Width = Convert.ToInt32(scaleFactor * original.Width);
+		newInfo.Height = Convert.ToInt32(scaleFactor * original.Height);
 		var scaleBitmap = new SKBitmap(newInfo);
-		origInfo.ScalePixels(scaleBitmap, SKFilterQuality.High);
-		origInfo.Dispose();
+		original.ScalePixels(scaleBitmap, SKFilterQuality.High);
+		original.Dispose();
 
 		using var scaledStream = new System.IO.MemoryStream();
 		// The scaled bitmap is re-encoded in the source format at the given quality, or as PNG

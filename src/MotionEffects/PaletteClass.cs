@@ -158,29 +158,29 @@ namespace ZenriVel.Sequence.MotionEffects
             foreach (var colorStr in colorArray)
             {
                 // The last field is the active flag; a field with only one part is skipped.
-                var colorPairs = colorStr.Split(',');
-                if (colorPairs.Length >= 2)
+                var fields = colorStr.Split(',');
+                if (fields.Length >= 2)
                 {
                     // Short hex values are left-padded to 8 digits, so a missing alpha reads as
                     // 00.
-                    var start = colorPairs[0].PadLeft(8, '0');
+                    var start = fields[0].PadLeft(8, '0');
                     SKColor nextStartColor;
 
                     if (SKColor.TryParse(start, out nextStartColor))
                     {
                         SKColor nextEndColor = nextStartColor;
-                        if (!updateAlpha && colorPairs.Length >= 3)
+                        if (!updateAlpha && fields.Length >= 3)
                         {
-                            if (!SKColor.TryParse(colorPairs[1].PadLeft(8, '0'), out nextEndColor))
+                            if (!SKColor.TryParse(fields[1].PadLeft(8, '0'), out nextEndColor))
                             {
                                 nextEndColor = nextStartColor;
                             }
                         }
 
                         // Only an exact "1" marks the entry active.
-                        var next = colorPairs[colorPairs.Length - 1].Equals("1", StringComparison.Ordinal);
+                        var isActive = fields[fields.Length - 1].Equals("1", StringComparison.Ordinal);
 
-                        AddEntry(nextStartColor, nextEndColor, next);
+                        AddEntry(nextStartColor, nextEndColor, isActive);
                     }
                 }
             }

@@ -135,27 +135,27 @@ namespace ZenriVel.Sequence.MotionEffects
 
             foreach (var colorStr in colorArray)
             {
-                var colorPairs = colorStr.Split(Separator);
-                if (colorPairs.Length >= 2)
+                var fields = colorStr.Split(Separator);
+                if (fields.Length >= 2)
                 {
-                    var start = colorPairs[0].PadLeft(8, '0');
+                    var start = fields[0].PadLeft(8, '0');
                     SKColor nextStartColor;
                     
                     if (SKColor.TryParse(start, out nextStartColor))
                     {
                         SKColor nextEndColor = nextStartColor;
-                        if (!updateAlpha && colorPairs.Length >= 3)
+                        if (!updateAlpha && fields.Length >= 3)
                         {
-                            if (!SKColor.TryParse(colorPairs[1].PadLeft(8, '0'), out nextEndColor))
+                            if (!SKColor.TryParse(fields[1].PadLeft(8, '0'), out nextEndColor))
                             {
                                 nextEndColor = nextStartColor;
                             }
                         }
 
                         // The last field is the active flag; only "1" marks the entry active.
-                        var next = colorPairs[colorPairs.Length - 1].Equals("1", StringComparison.Ordinal);
+                        var isActive = fields[fields.Length - 1].Equals("1", StringComparison.Ordinal);
 
-                        AddEntry(nextStartColor, nextEndColor, next);
+                        AddEntry(nextStartColor, nextEndColor, isActive);
                     }
                 }
             }

@@ -74,8 +74,8 @@ class RenderBitmap : IRenderResult
         {
             // Pixel rows are stored top-down, so y is flipped to count from the bottom; y = 0
             // reads the last row (Height - 1).
-            var yy = this.Bitmap.Height - y - 1;
-            var color = this.Bitmap.GetPixel(x, yy);
+            var flipY = this.Bitmap.Height - y - 1;
+            var color = this.Bitmap.GetPixel(x, flipY);
 
             return PreMultColor.FromStdColor(color.A, color.R, color.G, color.B);
         }
@@ -151,12 +151,12 @@ class RenderBitmap : IRenderResult
 
         // Holds the last colour's position; a trailing black band is only added when it ends below
         // 0.998.
-        var second = positions[^1];
+        var last = positions[^1];
 
-        if (second < 0.998f)
+        if (last < 0.998f)
         {
             colors.Add(Color.Black);
-            positions.Add(second + 0.001f);
+            positions.Add(last + 0.001f);
 
             colors.Add(Color.Black);
             positions.Add(1f); // end transparent
