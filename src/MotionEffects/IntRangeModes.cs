@@ -26,24 +26,24 @@ public static class IntRangeModes
         // a null.
         ModeArray = new TransitionClass[Enum.GetValues(typeof(IntRangeMode)).Length];
         // Code   Name         Description                                                                                    Use Start Trans    Use End Trans     Use Frequency   GetValueFunc
-        ModeArray[0] = new TransitionClass(' ', "Locked", "The value does not change during the effect", false, false, FreqPurpose.none,(range, _) => range.StartValue);
+        ModeArray[(int)IntRangeMode.Locked] = new TransitionClass(' ', "Locked", "The value does not change during the effect", false, false, FreqPurpose.none,(range, _) => range.StartValue);
         // Audio power is capped at 1 so the value never passes the end value, e.g. power 1.4 gives
         // StartValue + Span.
-        ModeArray[2] = new TransitionClass('A', "Audio", "Use the audio waveform amplitude. The start value is used for the lowest volume. The end value is used for the highest volume.",false, false, FreqPurpose.none, (range, buffer) => range.StartValue + Math.Min(1, buffer.CurrentAudioPower) * range.Span);
-        ModeArray[1] = new TransitionClass('R', "Linear", "A linear ramp from start value to end value", true, true, FreqPurpose.none, (range, buffer) => range.StartValue + CompressTimeRatio(range, buffer.TimeRatio) * range.Span );
-        ModeArray[11] = new TransitionClass('H', "Linear Hold", "A linear ramp from start value to end value. Holds its value steady from the start transition until the end transition.", true, true, FreqPurpose.none, LinearHoldFunction);
-        ModeArray[3] = new TransitionClass('S', "Slow Start", "A curve that stays close to the start value, then quickly moves to the end value.", true, true, FreqPurpose.acceleration, SlowStartFunction);
-        ModeArray[4] = new TransitionClass('F', "Fast Start", "A curve that quickly moves away from the start value, then slowly tapers to the end value.", true, true, FreqPurpose.acceleration, FastStartFunction);
+        ModeArray[(int)IntRangeMode.AudioPower] = new TransitionClass('A', "Audio", "Use the audio waveform amplitude. The start value is used for the lowest volume. The end value is used for the highest volume.",false, false, FreqPurpose.none, (range, buffer) => range.StartValue + Math.Min(1, buffer.CurrentAudioPower) * range.Span);
+        ModeArray[(int)IntRangeMode.Linear] = new TransitionClass('R', "Linear", "A linear ramp from start value to end value", true, true, FreqPurpose.none, (range, buffer) => range.StartValue + CompressTimeRatio(range, buffer.TimeRatio) * range.Span );
+        ModeArray[(int)IntRangeMode.LinearHold] = new TransitionClass('H', "Linear Hold", "A linear ramp from start value to end value. Holds its value steady from the start transition until the end transition.", true, true, FreqPurpose.none, LinearHoldFunction);
+        ModeArray[(int)IntRangeMode.SlowStart] = new TransitionClass('S', "Slow Start", "A curve that stays close to the start value, then quickly moves to the end value.", true, true, FreqPurpose.acceleration, SlowStartFunction);
+        ModeArray[(int)IntRangeMode.FastStart] = new TransitionClass('F', "Fast Start", "A curve that quickly moves away from the start value, then slowly tapers to the end value.", true, true, FreqPurpose.acceleration, FastStartFunction);
         // Sine of 0..pi rises from 0 to 1 at the transition midpoint and returns to 0, so the
         // curve ends back at the start value.
-        ModeArray[6] = new TransitionClass('B', "Smooth Curve - return to start", "A smooth curve that goes from the start value to the end value, then back to the start value.", true, true, FreqPurpose.none, (range, buffer) => range.StartValue + Math.Sin(CompressTimeRatio(range, buffer.TimeRatio) * Math.PI) * range.Span);
+        ModeArray[(int)IntRangeMode.ReturnSine] = new TransitionClass('B', "Smooth Curve - return to start", "A smooth curve that goes from the start value to the end value, then back to the start value.", true, true, FreqPurpose.none, (range, buffer) => range.StartValue + Math.Sin(CompressTimeRatio(range, buffer.TimeRatio) * Math.PI) * range.Span);
         // Switches to the end value once the time ratio reaches TransitionEnd; only the end
         // transition is used.
-        ModeArray[7] = new TransitionClass('C', "Step", "Step from the start value to the end value part way through the effect", false, true, FreqPurpose.none,(range, buffer) => Math.Min(1, buffer.TimeRatio) < range.TransitionEnd? range.StartValue :range.EndValue );
-        ModeArray[8] = new TransitionClass('O', "Oscillate", "Smooth oscillation between the start and end values", false, false, FreqPurpose.frequency, OscillateFunction);
-        ModeArray[9] = new TransitionClass('D', "Damped Oscillation", "Smooth oscillation between the start and end values, gradually converging on the midpoint", true, true, FreqPurpose.frequency, DampedOscFunction);
-        ModeArray[5] = new TransitionClass('E', "Linear ramp - return to start", "Ramp from the start value to the end value, then ramp back to the start value", true, true, FreqPurpose.none, SawToothFunction);
-        ModeArray[10] = new TransitionClass('T', "Triangle wave", "Repetitive ramp between the start and end values", false, false, FreqPurpose.frequency, TriangleOscFunction);
+        ModeArray[(int)IntRangeMode.Step] = new TransitionClass('C', "Step", "Step from the start value to the end value part way through the effect", false, true, FreqPurpose.none,(range, buffer) => Math.Min(1, buffer.TimeRatio) < range.TransitionEnd? range.StartValue :range.EndValue );
+        ModeArray[(int)IntRangeMode.SineWave] = new TransitionClass('O', "Oscillate", "Smooth oscillation between the start and end values", false, false, FreqPurpose.frequency, OscillateFunction);
+        ModeArray[(int)IntRangeMode.DampedOscillation] = new TransitionClass('D', "Damped Oscillation", "Smooth oscillation between the start and end values, gradually converging on the midpoint", true, true, FreqPurpose.frequency, DampedOscFunction);
+        ModeArray[(int)IntRangeMode.ReturnLinear] = new TransitionClass('E', "Linear ramp - return to start", "Ramp from the start value to the end value, then ramp back to the start value", true, true, FreqPurpose.none, SawToothFunction);
+        ModeArray[(int)IntRangeMode.TriangleWave] = new TransitionClass('T', "Triangle wave", "Repetitive ramp between the start and end values", false, false, FreqPurpose.frequency, TriangleOscFunction);
 
         for (var i = 0; i < ModeArray.Length; i++)
         {
@@ -125,7 +125,7 @@ public static class IntRangeModes
         // EffectTime is in milliseconds; the quarter-turn phase offset makes cos start at 0, so
         // the value starts mid-span.
         var phaseAngle = 2 * Math.PI * buffer.EffectTime / 1000 * range.OscillationFrequency + (Math.PI / 2);
-        return range.StartValue +(Math.Cos(phaseAngle) * 0.5 + 0.5)* range.Span;;
+        return range.StartValue +(Math.Cos(phaseAngle) * 0.5 + 0.5)* range.Span;
     }
 
     private static double DampedOscFunction(ParmStartStop range, IRenderTime buffer)

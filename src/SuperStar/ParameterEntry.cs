@@ -125,15 +125,15 @@ namespace ZenriVel.Sequence.SuperStar
                 // A DMX string, or any string longer than 50 pixels, caps Y at 50 when
                 // ccrLayout.length is 0 and at 25 otherwise. This overrides
                 // physicalPixelsPerRibbon even when that value is smaller.
-                if (ccrModeDMX.isDMX || ccrModeDMX.stringPixelLength > 50)
+                if (ccrModeDMX.isDMX || ccrModeDMX.stringPixelLength > SuperStarRenderer.FULL_NBR_OF_RIBBON_PIXELS)
                 {
-                    if (ccrLayout.length == 0)
+                    if (ccrLayout.length == SuperStarRenderer.LAYOUT_LENGTH_FULL)
                     {
-                        yCordLimit = 50;
+                        yCordLimit = SuperStarRenderer.FULL_NBR_OF_RIBBON_PIXELS;
                     }
                     else
                     {
-                        yCordLimit = 25;
+                        yCordLimit = SuperStarRenderer.HALF_NBR_OF_RIBBON_PIXELS;
                     }
                 }
             }                
@@ -168,7 +168,7 @@ namespace ZenriVel.Sequence.SuperStar
             // call.
             if ((!visualizationMode) && (ccrModeDMX.isDMX))
             {
-                maxLen = 50;
+                maxLen = SuperStarRenderer.FULL_NBR_OF_RIBBON_PIXELS;
             }
 
             clipLowerLimitX = 0;

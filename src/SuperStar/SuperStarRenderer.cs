@@ -447,7 +447,7 @@ namespace ZenriVel.Sequence.SuperStar
 
 						// An element with no duration renders no head but can still render a tail;
 						// a layer key of -1 renders nothing.
-						if (morphElement.StartTime < morphElement.EndTime && layerInfoKey != -1)
+						if (morphElement.StartTime < morphElement.EndTime && layerInfoKey != LAYER_INFO_KEY_INVALID)
 						{
 							// render head
 							tsm.RenderPixelElement
@@ -465,7 +465,7 @@ namespace ZenriVel.Sequence.SuperStar
 								linePoint
 							);
 						}
-						if (MorphPlan.Ramp.TimeExt > 0 && layerInfoKey != -1)
+						if (MorphPlan.Ramp.TimeExt > 0 && layerInfoKey != LAYER_INFO_KEY_INVALID)
 						{
 							// render tail
 							int tailStart = morphElement.EndTime;

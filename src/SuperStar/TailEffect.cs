@@ -71,7 +71,7 @@ namespace ZenriVel.Sequence.SuperStar
         {
             // There are four counters, one for each of the R, G, B and W bytes. Shimmer only uses
             // the first.
-            delayCounts = new DelayCountType[4];
+            delayCounts = new DelayCountType[RGBWColorType.ByteLength];
             for (int bytePos = 0; bytePos < delayCounts.Length; ++bytePos)
             {
                 delayCounts[bytePos].Init(random, delayParms);
@@ -107,8 +107,8 @@ namespace ZenriVel.Sequence.SuperStar
                     {
                         // Twinkle gates each byte with its own counter, so the colour can change
                         // as well as blink.
-                        byte[] newBytes = new byte[4];
-                        for (int i = 0; i < 4; i++)
+                        byte[] newBytes = new byte[RGBWColorType.ByteLength];
+                        for (int i = 0; i < RGBWColorType.ByteLength; i++)
                         {
                             delayCounts[i].DoCountDown(random, tailParms);
                             newBytes[i] = delayCounts[i].On ? originalColor.Bytes[i] : (byte)0;

@@ -107,7 +107,7 @@ namespace ZenriVel.Sequence.SuperStar
                 // The fraction is taken from the real elapsed time over the full duration, not
                 // from the slice count.
                 RGBWColorType color = startColor.InterpolateWith(endColor, currentCSec - startCSec, cSecDur);
-                for (int i = 0; i < 4; ++i)
+                for (int i = 0; i < NumberOfBytes; ++i)
                 {
                     if (!isImageOrText)
                     {
@@ -486,7 +486,7 @@ namespace ZenriVel.Sequence.SuperStar
         {
             if (timeSlicesIndex < 0 || timeSlicesIndex >= slices.Length)
             {
-                return default(TimeSlice?);
+                return null;
             }
             slices[timeSlicesIndex] ??= new TimeSlice(TimeSliceSize);
             return slices[timeSlicesIndex];
