@@ -148,8 +148,7 @@ namespace ZenriVel.Sequence {
                                     && sN < NetworkPreferences.Instance.TotalRallerexNetworks && sN >= 0
                                     && sUnitId <= 240 && sUnitId >= 1
                                     && pUnitId <= 240 && pUnitId >= 1) {
-                                    MotionPakProp prop = new MotionPakProp(pN, pUnitId, sN, sUnitId, uDescription);
-                                    props.Add(prop);
+                                    props.Add(new MotionPakProp(pN, pUnitId, sN, sUnitId, uDescription));
                                 }
                             }
                             break;

@@ -175,17 +175,17 @@ namespace ZenriVel.Sequence.MotionEffects
                             // -1 marks a neighbour outside the grid, and CalcIndex ignores it.
                             if (x > 0) v1 = Buffer[x - 1, gutterBottom - 1]; else v1 = -1;
                             if (x + 1 < bufferWi) v2 = Buffer[x + 1, gutterBottom - 1]; else v2 = -1;
-                            int c60 = (CalcIndex(v1, v2, Buffer[x, gutterBottom - 1]));
+                            int paletteIndex = (CalcIndex(v1, v2, Buffer[x, gutterBottom - 1]));
                             // Index 0 stays 0, so dead cells never reignite from the random step.
-                            if (c60 > 0)
+                            if (paletteIndex > 0)
                             {
                                 // 80% of the time the value drops by max and 20% of the time it
                                 // rises by max, so on average the fire cools as it moves inward.
                                 // The clamp keeps it inside the palette.
-                                c60 = (c60 + ((Random.Shared.Next(100) < 20) ? max : -max));
-                                c60 = (Math.Max(0, Math.Min(c60, PaletteMax)));
+                                paletteIndex = (paletteIndex + ((Random.Shared.Next(100) < 20) ? max : -max));
+                                paletteIndex = (Math.Max(0, Math.Min(paletteIndex, PaletteMax)));
                             }
-                            Buffer[x, gutterBottom] = c60;
+                            Buffer[x, gutterBottom] = paletteIndex;
                         }
                         gutterBottom++;
                     }
@@ -197,13 +197,13 @@ namespace ZenriVel.Sequence.MotionEffects
                             int v2;
                             if (y > 0) v1 = Buffer[gutterLeft - 1, y - 1]; else v1 = -1;
                             if (y + 1 < bufferHt) v2 = Buffer[gutterLeft - 1, y + 1]; else v2 = -1;
-                            int c60 = (CalcIndex(v1, v2, Buffer[gutterLeft - 1, y]));
-                            if (c60 > 0)
+                            int paletteIndex = (CalcIndex(v1, v2, Buffer[gutterLeft - 1, y]));
+                            if (paletteIndex > 0)
                             {
-                                c60 = (c60 + ((Random.Shared.Next(100) < 20) ? max : -max));
-                                c60 = (Math.Max(0, Math.Min(c60, PaletteMax)));
+                                paletteIndex = (paletteIndex + ((Random.Shared.Next(100) < 20) ? max : -max));
+                                paletteIndex = (Math.Max(0, Math.Min(paletteIndex, PaletteMax)));
                             }
-                            Buffer[gutterLeft, y] = c60;
+                            Buffer[gutterLeft, y] = paletteIndex;
                         }
                         gutterLeft++;
                     }
@@ -216,13 +216,13 @@ namespace ZenriVel.Sequence.MotionEffects
                             int v2;
                             if (x > 0) v1 = Buffer[x - 1, gutterTop + 1]; else v1 = -1;
                             if (x + 1 < bufferWi) v2 = Buffer[x + 1, gutterTop + 1]; else v2 = -1;
-                            int c60 = (CalcIndex(v1, v2, Buffer[x, gutterTop + 1]));
-                            if (c60 > 0)
+                            int paletteIndex = (CalcIndex(v1, v2, Buffer[x, gutterTop + 1]));
+                            if (paletteIndex > 0)
                             {
-                                c60 = (c60 + ((Random.Shared.Next(100) < 20) ? max : -max));
-                                c60 = (Math.Max(0, Math.Min(c60, PaletteMax)));
+                                paletteIndex = (paletteIndex + ((Random.Shared.Next(100) < 20) ? max : -max));
+                                paletteIndex = (Math.Max(0, Math.Min(paletteIndex, PaletteMax)));
                             }
-                            Buffer[x, gutterTop] = c60;
+                            Buffer[x, gutterTop] = paletteIndex;
                         }
                         gutterTop--;
                     }
@@ -234,13 +234,13 @@ namespace ZenriVel.Sequence.MotionEffects
                             int v2;
                             if (y > 0) v1 = Buffer[gutterRight + 1, y - 1]; else v1 = -1;
                             if (y + 1 < bufferHt) v2 = Buffer[gutterRight + 1, y + 1]; else v2 = -1;
-                            int c60 = (CalcIndex(v1, v2, Buffer[gutterRight + 1, y]));
-                            if (c60 > 0)
+                            int paletteIndex = (CalcIndex(v1, v2, Buffer[gutterRight + 1, y]));
+                            if (paletteIndex > 0)
                             {
-                                c60 = (c60 + ((Random.Shared.Next(100) < 20) ? max : -max));
-                                c60 = (Math.Max(0, Math.Min(c60, PaletteMax)));
+                                paletteIndex = (paletteIndex + ((Random.Shared.Next(100) < 20) ? max : -max));
+                                paletteIndex = (Math.Max(0, Math.Min(paletteIndex, PaletteMax)));
                             }
-                            Buffer[gutterRight, y] = c60;
+                            Buffer[gutterRight, y] = paletteIndex;
                         }
                         gutterRight--;
                     }
@@ -487,7 +487,7 @@ namespace ZenriVel.Sequence.MotionEffects
                     }
                     else
                     {
-                        ptPerc01 = (float)i / (float)(paletteSize - 1);
+                        ptPerc01 = (float)i / (paletteSize - 1);
                     }
 
                     HSVValue hsv = new();
@@ -579,7 +579,7 @@ namespace ZenriVel.Sequence.MotionEffects
             int fireHeight = height.GetValue(renderParms.Time);
             double hue = hueShift.GetValue01(renderParms.Time);
             // hueVariation runs -24..24, so this maps it to -1..1.
-            double hw = (double)hueVariation.GetValue(renderParms.Time) / (double)hueVariation.Maximum;
+            double hw = (double)hueVariation.GetValue(renderParms.Time) / hueVariation.Maximum;
             double bs = baseSaturation.GetValue01(renderParms.Time);
             originalFire.Render(w, h, sides.Left, sides.Right, sides.Top, sides.Bottom, fireHeight, hue, hw, bs);
 
@@ -611,7 +611,7 @@ namespace ZenriVel.Sequence.MotionEffects
 
             double ht = height.GetValue01(renderParms.Time);
             double hue = hueShift.GetValue01(renderParms.Time);
-            double hw = (double)hueVariation.GetValue(renderParms.Time) / (double)hueVariation.Maximum;
+            double hw = (double)hueVariation.GetValue(renderParms.Time) / hueVariation.Maximum;
             double bs = baseSaturation.GetValue01(renderParms.Time);
 
             RenderRgbArray.CheckAndClear(renderParms, ref buffer);

@@ -141,8 +141,8 @@ public class ParmStartStop(string label, int minValue, int maxValue, string labe
 		{
 			// Values are clamped to Minimum..Maximum, transition bounds to 0..1, and frequency to
 			// at least 0.01.
-			var start = ClampedValue(Convert.ToInt32(startValue));
-			var end = ClampedValue(Convert.ToInt32(endValue));
+			var start = ClampedValue(startValue);
+			var end = ClampedValue(endValue);
 			transitionStart = Math.Clamp(transitionStart, 0.0, 1.0);
 			transitionEnd = Math.Clamp(transitionEnd, 0.0, 1.0);
 			freq = Math.Max(0.01, freq);
@@ -163,8 +163,7 @@ public class ParmStartStop(string label, int minValue, int maxValue, string labe
 		var sep = transition.EncodingChar.ToString(CultureInfo.InvariantCulture);
 		// Locked mode writes just the start value; other modes write all five fields with two
 		// decimals, e.g. mode char 'L' gives "L0L100L1.00L2.00L0.00".
-		var result = mode == IntRangeMode.Locked ? startValue.ToString(CultureInfo.InvariantCulture) : sep + startValue + sep + endValue + sep + transEnd.ToString("0.00", CultureInfo.InvariantCulture) + sep + freq.ToString("0.00", CultureInfo.InvariantCulture) + sep + transStart.ToString("0.00", CultureInfo.InvariantCulture);
-		return result;
+		return mode == IntRangeMode.Locked ? startValue.ToString(CultureInfo.InvariantCulture) : sep + startValue + sep + endValue + sep + transEnd.ToString("0.00", CultureInfo.InvariantCulture) + sep + freq.ToString("0.00", CultureInfo.InvariantCulture) + sep + transStart.ToString("0.00", CultureInfo.InvariantCulture);
 	}
 
 	public int GetValue(IRenderTime renderParms)

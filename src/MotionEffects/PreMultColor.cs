@@ -14,9 +14,9 @@ public readonly struct PreMultColor : IEquatable<PreMultColor>
 	{
 		// Each channel is scaled by alpha/255 with truncation, e.g. red 200 at alpha 128 gives
 		// 100.
-		this.R = (byte)((int)straightColor.Red * straightColor.Alpha / 255);
-		this.G = (byte)((int)straightColor.Green * straightColor.Alpha / 255);
-		this.B = (byte)((int)straightColor.Blue * straightColor.Alpha / 255);
+		this.R = (byte)(straightColor.Red * straightColor.Alpha / 255);
+		this.G = (byte)(straightColor.Green * straightColor.Alpha / 255);
+		this.B = (byte)(straightColor.Blue * straightColor.Alpha / 255);
 		this.A = straightColor.Alpha;
 	}
 
@@ -24,9 +24,9 @@ public readonly struct PreMultColor : IEquatable<PreMultColor>
 	{
 		// Convert.ToByte rounds and throws if alphaPct pushes the result beyond 0..255.
 		this.A = Convert.ToByte(alphaPct * straightColor.Alpha);
-		this.R = (byte)((int)straightColor.Red * this.A / 255);
-		this.G = (byte)((int)straightColor.Green * this.A / 255);
-		this.B = (byte)((int)straightColor.Blue * this.A / 255);
+		this.R = (byte)(straightColor.Red * this.A / 255);
+		this.G = (byte)(straightColor.Green * this.A / 255);
+		this.B = (byte)(straightColor.Blue * this.A / 255);
 	}
 
 	public PreMultColor(PreMultColor preMultColor, double alphaPct)
@@ -56,10 +56,10 @@ public readonly struct PreMultColor : IEquatable<PreMultColor>
 
 	public static PreMultColor FromStdColor(int alpha, int red, int green, int blue)
 	{
-		var red2 = (byte)(red * alpha / 255);
-		var green2 = (byte)(green * alpha / 255);
-		var blue2 = (byte)(blue * alpha / 255);
-		return new PreMultColor(alpha, red2, green2, blue2);
+		var premultRed = (byte)(red * alpha / 255);
+		var premultGreen = (byte)(green * alpha / 255);
+		var premultBlue = (byte)(blue * alpha / 255);
+		return new PreMultColor(alpha, premultRed, premultGreen, premultBlue);
 	}
 
 	public static PreMultColor Transparent => new(0, 0, 0, 0);
