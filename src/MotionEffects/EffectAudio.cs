@@ -212,13 +212,13 @@ sealed class EffectAudio : EffectBaseRALLEREX
                     for (var rw = 0; rw < halfHeight; rw++)
                     {
                         var rwRatio = (double)rw / halfHeight;
-                        var rwRatio100 = fVert ? rwRatio : 1 - rwRatio;
+                        var colorRatio = fVert ? rwRatio : 1 - rwRatio;
 
                         var row = fVert ? rw : halfHeight - 1 - rw;
                         // Flipping reverses which bin lands nearest the centre. The color ratio is
                         // flipped too so color stays tied to position.
                         var ff = Math.Min(1.0, spectrum[row] * scaleFactor);
-                        pnt.Color = renderParms.GetMultiColorBlend(rwRatio100, false).AdjustAlpha(ff);
+                        pnt.Color = renderParms.GetMultiColorBlend(colorRatio, false).AdjustAlpha(ff);
 
                         var top = halfHeight - 1 - rw;
                         var bottom = halfHeight + rw;
@@ -252,11 +252,11 @@ sealed class EffectAudio : EffectBaseRALLEREX
                     for (var col = 0; col < halfWidth; col++)
                     {
                         var colRatio = (double)col / halfWidth;
-                        var colRatio100 = fHoriz ? 1 - colRatio : colRatio;
+                        var colorRatio = fHoriz ? 1 - colRatio : colRatio;
 
                         var col2 = fHoriz ? halfWidth - 1 - col : col;
                         var ff = Math.Min(1.0, spectrum[col2] * scaleFactor);
-                        pnt.Color = renderParms.GetMultiColorBlend(colRatio100, false).AdjustAlpha(ff);
+                        pnt.Color = renderParms.GetMultiColorBlend(colorRatio, false).AdjustAlpha(ff);
 
                         var left = halfWidth - 1 - col;
                         var right = halfWidth + col;

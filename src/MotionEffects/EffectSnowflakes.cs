@@ -46,7 +46,7 @@ namespace ZenriVel.Sequence.MotionEffects
             int slice = GetMillisecondsSinceLastRender(renderParms.Time);
             
             // scale the speed by the time elapsed since the last render
-            int speedI = speed.GetValue(renderParms.Time) * slice / EffectConstants.TimerMilliseconds;
+            int scaledSpeed = speed.GetValue(renderParms.Time) * slice / EffectConstants.TimerMilliseconds;
             // Pile height in rows for the current accumulation; e.g. height 50 at accumulation 40
             // gives 50*40/100 = 20 rows.
             int maxDepth = height * accumulation.GetValue(renderParms.Time) / accumulation.Maximum;
@@ -93,7 +93,7 @@ namespace ZenriVel.Sequence.MotionEffects
             foreach (SnowflakeClass flake in flakeList)
             {
                 // update position and get new index
-                flake.UpdatePosition(speedI, angle, width);
+                flake.UpdatePosition(scaledSpeed, angle, width);
                 int x = flake.X;
                 int y = flake.Y;
 
